@@ -1,0 +1,119 @@
+using bridaRex.AntiRansomware.Agent.Configuration.Detection;
+using bridaRex.AntiRansomware.Agent.Entities;
+using bridaRex.AntiRansomware.Agent.Monitoring.Types;
+using System.Collections.Concurrent;
+using MovedEventArgs = bridaRex.AntiRansomware.Agent.Monitoring.Types.MovedEventArgs;
+
+namespace bridaRex.AntiRansomware.Agent.Monitoring.Providers.ShieldedItem;
+
+/// <summary>
+/// Groups shielded items into one watcher per key and re-raises each watcher's events through its
+/// own events.
+/// </summary>
+public class ShieldMonitorService(ShieldMonitorServiceConfiguration configs) : MonitorBase
+{
+    private readonly ShieldMonitorServiceConfiguration configuration = configs;
+    private bool _started { get; set; } = false;
+
+    public event EventHandler<FileSystemEventArgs>? FileCreated;
+    public event EventHandler<FileSystemEventArgs>? FileChanged;
+    public event EventHandler<FileSystemEventArgs>? FileDeleted;
+    public event EventHandler<RenamedEventArgs>? FileRenamed;
+    public event EventHandler<MovedEventArgs>? FileMoved;
+
+    public event EventHandler<FileSystemEventArgs>? DirectoryCreated;
+    public event EventHandler<RenamedEventArgs>? DirectoryRenamed;
+    public event EventHandler<MovedEventArgs>? DirectoryMoved;
+    public event EventHandler<FileSystemEventArgs>? DirectoryDeleted;
+
+    private readonly Dictionary<string, ShieldedItemWatcher> watchers = new();
+
+    public void AddWatcher(ShieldItemEntity item)
+    {
+        if (!Path.Exists(item.FullPath))
+        {
+            return;
+        }
+        // Files are keyed by full path and other items by DirectoryPath, so items with the same
+        // DirectoryPath share one watcher.
+        var key = item.ItemType == Enums.ShieldedItemType.File ? item.FullPath : item.DirectoryPath;
+        if (!watchers.ContainsKey(key))
+        {
+            var w = new ShieldedItemWatcher(item, GetInterval(enShieldPriority.Light), _started);
+            AttachEvents(w);
+            watchers.TryAdd(key, w);
+        }
+        else
+        {
+            watchers[key].AddFile(item.FullPath);
+
+        }
+    }
+    internal void AddWatcherGroup(string directoryPath, List<ShieldItemEntity> shieldItemEntities)
+    {
+        
+        // Missing paths are dropped. With none left, no watcher is created or updated.
+        var existEntities = shieldItemEntities.Where(shieldItemEntity => Path.Exists(shieldItemEntity.FullPath)).ToList();
+        if (!existEntities.Any())
+        {
+            return;
+        }
+        if (!watchers.ContainsKey(directoryPath))
+        {
+            var w = new ShieldedItemWatcher(existEntities, GetInterval(enShieldPriority.Light), _started);
+            AttachEvents(w);
+            watchers.TryAdd(directoryPath, w);
+        }
+        else
+        {
+            foreach (var entity in existEntities)
+            {
+                watchers[directoryPath].AddFile(entity.FullPath);
+            }
+
+        }
+
+    }
+
+    private void AttachEvents(ShieldedItemWatcher w)
+    {
+        // Lambdas read the outer event when raised, so handlers subscribed later still receive
+        // events.
+        w.FileCreated += (s, e) => { FileCreated?.Invoke(s, e); };
+        w.FileChanged += (s, e) => { FileChanged?.Invoke(s, e); };
+        w.FileDeleted += (s, e) => { FileDeleted?.Invoke(s, e); };
+        w.FileRenamed += (s, e) => { FileRenamed?.Invoke(s, e); };
+        w.FileMoved += (s, e) => { FileMoved?.Invoke(s, e); };
+
+
+
+        w.DirectoryCreated += (s, e) => { DirectoryCreated?.Invoke(s, e); };
+        w.DirectoryRenamed += (s, e) => { DirectoryRenamed?.Invoke(s, e); };
+        w.DirectoryMoved += (s, e) => { DirectoryMoved?.Invoke(s, e); };
+        w.DirectoryDeleted += (s, e) => { DirectoryDeleted?.Invoke(s, e); };
+    }
+
+    private TimeSpan GetInterval(enShieldPriority priority)
+    {
+        // Falls back to 60 seconds when the configuration, its list or a Light entry is absent.
+        // Every watcher uses the Light interval.
+        return TimeSpan.FromSeconds(configuration?.Intervals?.FirstOrDefault(x => x.Priority == priority)?.IntevalSeconds ?? 60);
+    }
+
+
+    public override void Start(CancellationToken cancellationToken)
+    {
+        // Cancelling the token stops every watcher.
+        cancellationToken.Register(Stop);
+        // ForAll blocks until every watcher's Start returns, so the flag is set only after all of
+        // them.
+        watchers.Values.AsParallel().ForAll(watcher => watcher.Start(cancellationToken));
+        _started = true;
+    }
+
+    public override void Stop()
+    {
+        watchers.Values.AsParallel().ForAll(watcher => watcher.Stop());
+        _started = false;
+    }
+}

@@ -1,0 +1,258 @@
+using bridaRex.AntiRansomware.Agent.Protection;
+using bridaRex.AntiRansomware.Agent.Response;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Design;
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
+{
+    public class AccessCheckHandler : ProtectionTaskHandlerBase
+    {
+
+
+        // Define the constants
+        private const int ERROR_SUCCESS = 0;
+        // Define the P/Invoke signatures
+
+        [StructLayout(LayoutKind.Sequential)]
+        struct LSA_OBJECT_ATTRIBUTES
+        {
+            public int Length;
+            public IntPtr RootDirectory;
+            public IntPtr ObjectName;
+            public uint Attributes;
+            public IntPtr SecurityDescriptor;
+            public IntPtr SecurityQualityOfService;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        struct LSA_UNICODE_STRING
+        {
+            public ushort Length;
+            public ushort MaximumLength;
+            public IntPtr Buffer;
+        }
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        static extern uint LsaOpenPolicy(ref LSA_UNICODE_STRING systemName, ref LSA_OBJECT_ATTRIBUTES objectAttributes, uint desiredAccess, out IntPtr policyHandle);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        static extern uint LsaEnumerateAccountsWithUserRight(IntPtr policyHandle, ref LSA_UNICODE_STRING userRight, out IntPtr buffer, out uint countReturned);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        static extern void LsaFreeMemory(IntPtr buffer);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        static extern uint LsaNtStatusToWinError(uint status);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        static extern uint LsaClose(IntPtr policyHandle);
+
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        static extern int LookupAccountSid(string lpSystemName, IntPtr lpSid, System.Text.StringBuilder lpName, ref uint cchName, System.Text.StringBuilder lpReferencedDomainName, ref uint cchReferencedDomainName, out uint peUse);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        static extern uint LsaAddAccountRights(IntPtr policyHandle, IntPtr accountSid, LSA_UNICODE_STRING[] userRights, uint countOfRights);
+
+        [DllImport("advapi32.dll", SetLastError = true)]
+        static extern uint LsaLookupNames2(IntPtr policyHandle, uint flags, uint count, LSA_UNICODE_STRING[] names, out IntPtr referencedDomains, out IntPtr sids);
+
+        protected override string Name => "Accesschk";
+
+        protected override enProtectionRuleMethod Method => enProtectionRuleMethod.AccessCheck;
+
+        public AccessCheckHandler(Action<TaskStatusData> callBack) : base(callBack)
+        {
+        }
+
+        public override ExecutionResult Invoke(ProtectionRule rule)
+        {
+            return null;
+        }
+
+        public override ExecutionResult SetDefault(ProtectionRule rule)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Reads which accounts hold the right named in rule.MethodArgument. A failure sets Status
+        /// 2 and Passed false and is reported through the callback.
+        /// </summary>
+        public override SurveyResult Survey(ProtectionRule rule)
+        {
+            var ret = new SurveyResult { Status = 0 };
+            InvokeCallBack(rule, $"Starting Survay",0);
+            try
+            {
+                var rees = ListAccountsWithUserRight(rule.MethodArgument);
+                ret.Status = 1;
+                return new SurveyResult { };
+            }
+            catch (Exception ex)
+            {
+                ret.Status = 2;
+                ret.Exception = ex;
+                ret.Passed = false;
+                InvokeCallBack(rule, $"Failed Survay Rule {rule.Name}", 0, ex);
+                return ret;
+            }
+           
+        
+        }
+
+        /// <summary>
+        /// Returns "DOMAIN\name" for each account that holds userRight on the local machine. It
+        /// throws on any LSA failure and on the first SID that cannot be resolved, so no partial
+        /// list is ever returned.
+        /// </summary>
+        static List<string> ListAccountsWithUserRight(string userRight)
+        {
+            List<string> accounts = new List<string>();
+            IntPtr policyHandle = IntPtr.Zero;
+            IntPtr buffer = IntPtr.Zero;
+            uint countReturned = 0;
+            LSA_OBJECT_ATTRIBUTES objectAttributes = new LSA_OBJECT_ATTRIBUTES();
+            LSA_UNICODE_STRING systemName = new LSA_UNICODE_STRING();
+            // LSA_UNICODE_STRING lengths are in bytes. Length excludes the terminator;
+            // MaximumLength includes it. For example, "SeBackupPrivilege" has 17 chars, giving
+            // Length 34 and MaximumLength 36. Names over 32766 chars overflow the ushort.
+            LSA_UNICODE_STRING userRightString = new LSA_UNICODE_STRING
+            {
+                Buffer = Marshal.StringToHGlobalUni(userRight),
+                Length = (ushort)(userRight.Length * 2),
+                MaximumLength = (ushort)((userRight.Length + 1) * 2)
+            };
+
+            try
+            {
+                // A zeroed systemName and zeroed attributes open the policy of the local system.
+                uint result = LsaOpenPolicy(ref systemName, ref objectAttributes, 0x00000800, out policyHandle);
+                if (result != 0)
+                {
+                    throw new Exception("LsaOpenPolicy failed with error code: " + LsaNtStatusToWinError(result));
+                }
+
+                result = LsaEnumerateAccountsWithUserRight(policyHandle, ref userRightString, out buffer, out countReturned);
+                if (result != 0)
+                {
+                    throw new Exception("LsaEnumerateAccountsWithUserRight failed with error code: " + LsaNtStatusToWinError(result));
+                }
+
+                // The buffer is an array of countReturned SID pointers. They are copied out before
+                // use because the SIDs live in LSA memory that the finally block releases.
+                IntPtr[] sidPtrs = new IntPtr[countReturned];
+                Marshal.Copy(buffer, sidPtrs, 0, (int)countReturned);
+
+                for (int i = 0; i < countReturned; i++)
+                {
+                    StringBuilder name = new StringBuilder(256);
+                    StringBuilder domainName = new StringBuilder(256);
+                    // cchName and cchDomainName go in as buffer sizes in chars and come back as
+                    // the lengths that were written.
+                    uint cchName = (uint)name.Capacity;
+                    uint cchDomainName = (uint)domainName.Capacity;
+                    uint peUse;
+
+                    int success = LookupAccountSid(null, sidPtrs[i], name, ref cchName, domainName, ref cchDomainName, out peUse);
+                    if (success == 1)
+                    {
+                        accounts.Add($"{domainName}\\{name}");
+                    }
+                    else
+                    {
+                        throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
+                    }
+                }
+            }
+            finally
+            {
+                // Cleanup runs in reverse order of acquisition. The buffer and handle are freed
+                // only if they were set, because a throw can happen before either call.
+                if (buffer != IntPtr.Zero)
+                {
+                    LsaFreeMemory(buffer);
+                }
+
+                if (policyHandle != IntPtr.Zero)
+                {
+                    LsaClose(policyHandle);
+                }
+
+                // The HGlobal string is always allocated above, so it is always freed, even when
+                // LsaOpenPolicy fails.
+                Marshal.FreeHGlobal(userRightString.Buffer); // Free allocated memory for the user right string
+            }
+
+            return accounts;
+        }
+
+        /// <summary>
+        /// Grants userRight to accountName on the local machine. The name is resolved to a SID
+        /// through the same policy handle before the right is added.
+        /// </summary>
+        static void AddUserRightToAccount(string accountName, string userRight)
+        {
+            IntPtr policyHandle = IntPtr.Zero;
+            LSA_OBJECT_ATTRIBUTES objectAttributes = new LSA_OBJECT_ATTRIBUTES();
+            LSA_UNICODE_STRING systemName = new LSA_UNICODE_STRING();
+            LSA_UNICODE_STRING userRightString = new LSA_UNICODE_STRING
+            {
+                Buffer = Marshal.StringToHGlobalUni(userRight),
+                Length = (ushort)(userRight.Length * 2),
+                MaximumLength = (ushort)((userRight.Length + 1) * 2)
+            };
+
+            try
+            {
+                uint result = LsaOpenPolicy(ref systemName, ref objectAttributes, 0x00000800, out policyHandle);
+                if (result != 0)
+                {
+                    throw new Exception("LsaOpenPolicy failed with error code: " + LsaNtStatusToWinError(result));
+                }
+
+                // This is a single-element array because LsaLookupNames2 is called with count 1,
+                // and the count must match the array length.
+                LSA_UNICODE_STRING[] accountNameStringArray = new LSA_UNICODE_STRING[]
+                {
+                    new LSA_UNICODE_STRING
+                    {
+                        Buffer = Marshal.StringToHGlobalUni(accountName),
+                        Length = (ushort)(accountName.Length * 2),
+                        MaximumLength = (ushort)((accountName.Length + 1) * 2)
+                    }
+                };
+
+                result = LsaLookupNames2(policyHandle, 0, 1, accountNameStringArray, out IntPtr referencedDomains, out IntPtr sids);
+                if (result != 0)
+                {
+                    throw new Exception("LsaLookupNames2 failed with error code: " + LsaNtStatusToWinError(result));
+                }
+
+                // With count 1, the first pointer-sized field of the returned block is the
+                // account's SID.
+                IntPtr sid = Marshal.ReadIntPtr(sids);
+
+                result = LsaAddAccountRights(policyHandle, sid, new LSA_UNICODE_STRING[] { userRightString }, 1);
+                if (result != 0)
+                {
+                    throw new Exception("LsaAddAccountRights failed with error code: " + LsaNtStatusToWinError(result));
+                }
+            }
+            finally
+            {
+                if (policyHandle != IntPtr.Zero)
+                {
+                    LsaClose(policyHandle);
+                }
+
+                // Only the user right string is freed here. The policy handle is closed first,
+                // while the string buffer is still valid.
+                Marshal.FreeHGlobal(userRightString.Buffer);
+            }
+        }
+    }
+}
