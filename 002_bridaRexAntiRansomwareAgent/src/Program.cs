@@ -122,9 +122,9 @@ internal class Program
         var iconPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
             "Assets", "protect-logo.ico");
 
-        var assemblyName = ProcessName.Commander + (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? ".exe" : "");
+        var assemblyName = ProcessName.Shield + (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? ".exe" : "");
 
-        var binPath = AppDomain.CurrentDomain.BaseDirectory.Replace(ProcessName.Begin.ToString(), ProcessName.Commander.ToString());
+        var binPath = AppDomain.CurrentDomain.BaseDirectory.Replace(ProcessName.AgentService.ToString(), ProcessName.Shield.ToString());
 
         var commandPath = $@"""{Path.Combine(binPath, assemblyName)}"" {(int)ShieldRequest.Types.ShieldActionType.Toggle:D} ""%1""";
 

@@ -12,7 +12,7 @@ namespace bridaRex.AntiRansomware.Agent
         public static string GetToken()
         {
             var client = new HttpClient();
-            var request = new HttpRequestMessage(HttpMethod.Post, $"https://test-api.example/Auth/GetToken");
+            var request = new HttpRequestMessage(HttpMethod.Post, $"{Devices.RegistrationService.GetApiUri().TrimEnd('/')}/Auth/GetToken");
             request.Headers.Add("X-Accept-Language", "TR");
             request.Headers.Add("Accept", "text/plain");
             var content = new StringContent("{\n  \"email\": \"user@mail.example\",\n  \"password\": \"<password>\"\n}", null, "application/json");

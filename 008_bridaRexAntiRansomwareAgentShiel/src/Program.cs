@@ -70,7 +70,7 @@ internal class Program
                 ActionType = action,
             };
 
-            ShieldCommunicationRpc.ShieldCommunicationRpcClient agentServiceClient = new ShieldCommunicationRpcClientFactory(ProcessName.bridaRex_AnitRansomware_AgentService).CreateClient();
+            ShieldCommunicationRpc.ShieldCommunicationRpcClient agentServiceClient = new ShieldCommunicationRpcClientFactory(ProcessName.AgentService).CreateClient();
             var response = agentServiceClient.ShieldByActionType(request);
 
             // Any failure, including an unreachable service, yields -1; only a successful response
@@ -91,10 +91,10 @@ internal class Program
 
     static bool? RunAgentService()
     {
-        var workerServicerName = $"{ProcessName.bridaRex_AnitRansomware_AgentService}{(RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? ".exe" : "")}";
+        var workerServicerName = $"{ProcessName.AgentService}{(RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? ".exe" : "")}";
         // Derives the service folder by replacing the tool's name with the service's name anywhere
         // in the base directory path.
-        var directoryInfo = AppDomain.CurrentDomain.BaseDirectory.Replace(ProcessName.bridaRex_AntiRansomware_ShieldTool.ToString(), ProcessName.bridaRex_AnitRansomware_AgentService.ToString());
+        var directoryInfo = AppDomain.CurrentDomain.BaseDirectory.Replace(ProcessName.Shield.ToString(), ProcessName.AgentService.ToString());
         var processInfoStart = new ProcessStartInfo(Path.Combine(directoryInfo!, workerServicerName)) { WorkingDirectory = directoryInfo, UseShellExecute = true, CreateNoWindow = true };
 
         using var process = Process.Start(processInfoStart);

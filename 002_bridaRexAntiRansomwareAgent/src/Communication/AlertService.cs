@@ -33,7 +33,7 @@ public class AlertService:NotificationRpcRpc.NotificationRpcRpcBase
             if(agentServiceClient == null)
             {
                 var factory = new NotificationRpcClientFactory(
-                    bridaRex.Antiransomware.Infrastructure.Transport.ProcessName.AntiRansomwareAgent);
+                    bridaRex.Antiransomware.Infrastructure.Transport.ProcessName.AgentClient);
                 agentServiceClient = factory.CreateClient();
             }
         

@@ -25,7 +25,7 @@ public class InterComunicationService:IntercommunicationRpc.IntercommunicationRp
             if(agentServiceClient == null)
             {
                 var factory = new IntercommunicationRpcClientFactory(
-                    bridaRex.Antiransomware.Infrastructure.Transport.ProcessName.AntiRansomwareAgent);
+                    bridaRex.Antiransomware.Infrastructure.Transport.ProcessName.AgentClient);
                 agentServiceClient = factory.CreateClient();
             }
         

@@ -28,7 +28,7 @@ public class NotificationService
         switch (state)
         {
             case SyncStateType.SyncStarted:
-                if(notification.ItemType == ShieldedItemType.Folder)
+                if(notification.ItemType == ShieldedItemType.Directory)
                     SetDirectoryProgress(notification.FullPath, "Syncing");
                 else
                     SetFileProgress(notification.FullPath, "Syncing");
@@ -36,27 +36,27 @@ public class NotificationService
             case SyncStateType.SyncProgress:
             // Intermediate progress and the last progress step both write the same "Sync" marker.
             case SyncStateType.SyncLastProgress:
-                if(notification.ItemType == ShieldedItemType.Folder)
+                if(notification.ItemType == ShieldedItemType.Directory)
                     SetDirectoryProgress(notification.FullPath, "Sync");
                 else
                     SetFileProgress(notification.FullPath, "Sync");
                 break;
             case SyncStateType.SyncFinished:
                 
-                if(notification.ItemType == ShieldedItemType.Folder)
+                if(notification.ItemType == ShieldedItemType.Directory)
                     SetDirectoryProgress(notification.FullPath, "Protected");
                 else
                     SetFileProgress(notification.FullPath, "Protected");
                 
                 break;
             case SyncStateType.SyncFailed:
-                if(notification.ItemType == ShieldedItemType.Folder)
+                if(notification.ItemType == ShieldedItemType.Directory)
                     SetDirectoryProgress(notification.FullPath, "Error");
                 else
                     SetFileProgress(notification.FullPath, "Error");
                 break;
             case SyncStateType.Protected:
-                if(notification.ItemType == ShieldedItemType.Folder)
+                if(notification.ItemType == ShieldedItemType.Directory)
                     SetDirectoryProgress(notification.FullPath, "Protected");
                 else
                     SetFileProgress(notification.FullPath, "Protected");

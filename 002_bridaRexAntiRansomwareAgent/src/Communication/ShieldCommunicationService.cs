@@ -54,7 +54,7 @@ public class ShieldCommunicationService:ShieldCommunicationRpc.ShieldCommunicati
         if(agentServiceClient == null)
         {
             var factory = new ShieldCommunicationRpcClientFactory(
-                bridaRex.Antiransomware.Infrastructure.Transport.ProcessName.AntiRansomwareAgent);
+                bridaRex.Antiransomware.Infrastructure.Transport.ProcessName.AgentClient);
             agentServiceClient = factory.CreateClient();
         }
 

@@ -95,9 +95,8 @@ namespace bridaRex.AntiRansomware.Agent.Detection
                 };
             
                 var verificationResult = VerificationService.Verify(suspectedFile);
-                // Verify yields a status above NotVerified only when a verifier matched, so this
-                // comparison is true only for statuses below NotVerified, as the enum orders them.
-                if (verificationResult.Status < enVerificationStatus.NotVerified)
+                // Verify yields a status above NotVerified only when a verifier matched.
+                if (verificationResult.Status > enVerificationStatus.NotVerified)
                 {
                     _logger.AsEventLog().Error("Suspicious file found ! File: {Path}", e.FullPath);
                 }

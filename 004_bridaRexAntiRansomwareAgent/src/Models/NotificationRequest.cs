@@ -1,10 +1,12 @@
+using bridaRex.AntiRansomware.Agent.Protos;
+
 namespace bridaRex.AntiRansomware.Agent.Models;
 
 /// <summary>
-/// Alert sent to the user; AlertType is a plain integer code.
+/// Alert sent to the user.
 /// </summary>
 public class NotificationRequest
 {
-    public int AlertType { get; set; }
+    public AlertType AlertType { get; set; }
     public string Message { get; set; }
 }

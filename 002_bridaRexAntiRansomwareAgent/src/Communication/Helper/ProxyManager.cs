@@ -26,22 +26,22 @@ namespace bridaRex.AntiRansomware.Agent.Communication.Helper
             {
                 case enProxySource.None:
                     return null;
-                case enProxySource.System:
+                case enProxySource.SystemProxySettings:
                     var prx = WebRequest.GetSystemWebProxy();
                     // The system proxy can come back wrapped in an opaque type, so the inner
                     // WebProxy is pulled out when it can be.
                     return GetUnderlayingProxy(prx);
-                case enProxySource.Manual:
+                case enProxySource.ManualProxySettings:
                     ICredentials _cred;
                     switch (_configuration.AuthorizationType)
                     {
-                        case enAuthorizationType.ProcessOwner:
+                        case enAuthorizationType.StandardAccessData:
                             _cred = CredentialCache.DefaultCredentials;
                             break;
-                        case enAuthorizationType.CurrentUser:
+                        case enAuthorizationType.StandardNetworkAccessData:
                             _cred = CredentialCache.DefaultNetworkCredentials;
                             break;
-                        case enAuthorizationType.ProxyCredentials:
+                        case enAuthorizationType.UserNamePassword:
                             _cred = new NetworkCredential
                             {
                                 UserName = _configuration.ProxyCredentials.UserName,

@@ -1,4 +1,3 @@
-using bridaRex.AntiRansomware.Agent.Utilities.Extensions;
 using System.Diagnostics;
 using System.IO.Compression;
 using Serilog;

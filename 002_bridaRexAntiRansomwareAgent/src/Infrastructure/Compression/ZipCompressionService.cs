@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using bridaRex.AntiRansomware.Agent.Utilities.Extensions;
 using System.IO.Compression;
 using Serilog;
 

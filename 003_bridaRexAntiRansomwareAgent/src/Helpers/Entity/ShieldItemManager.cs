@@ -31,7 +31,7 @@ namespace bridaRex.AntiRansomware.Agent.Helpers.Entity
             {
                 FileName = d.Name,
                 FullPath = d.FullName,
-                ItemType = d.Attributes.HasFlag(FileAttributes.Directory) ? ShieldedItemType.Dir : ShieldedItemType.File,
+                ItemType = d.Attributes.HasFlag(FileAttributes.Directory) ? ShieldedItemType.Directory : ShieldedItemType.File,
                 DirectoryId = parentItemEntity?.Id,
                 DirectoryPath = FileHelper.GetDirectoryPath(d.FullName),
                 ExplicitlyTracked = parentItemEntity == null,

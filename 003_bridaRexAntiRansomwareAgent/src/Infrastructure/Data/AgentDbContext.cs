@@ -24,6 +24,11 @@ public class AgentDbContext : DbContext
         DbPath = "database.db";
     }
 
+    public AgentDbContext(DbContextOptions<AgentDbContext> options) : base(options)
+    {
+        DbPath = "database.db";
+    }
+
     public virtual DbSet<SettingEntity> Settings { get; set; }
 
     public virtual DbSet<ShieldItemEntity> Shields { get; set; }

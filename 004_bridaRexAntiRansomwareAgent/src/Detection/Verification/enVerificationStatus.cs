@@ -5,6 +5,8 @@ namespace bridaRex.AntiRansomware.Agent.Detection.Verification;
 public enum enVerificationStatus
     {
         FileNotFound = -1,
+        YaraContinue = 0,
+        NotVerified = 1,
         Clean = 10,
         Suspicious = 20,
         Infected = 30,

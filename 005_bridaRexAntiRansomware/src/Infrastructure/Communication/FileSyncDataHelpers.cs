@@ -19,7 +19,7 @@ namespace bridaRex.Antiransomware.Infrastructure.Communication
 
                 if (val != null)
                 {
-                    request.AddParameter(prop.Name, val.ToString(), addToQueryString: true);
+                    request.AddQueryParameter(prop.Name, val.ToString());
                 }
             }
         }

@@ -39,7 +39,7 @@ public class ShieldMonitorService(ShieldMonitorServiceConfiguration configs) : M
         var key = item.ItemType == Enums.ShieldedItemType.File ? item.FullPath : item.DirectoryPath;
         if (!watchers.ContainsKey(key))
         {
-            var w = new ShieldedItemWatcher(item, GetInterval(enShieldPriority.Light), _started);
+            var w = new ShieldedItemWatcher(item, GetInterval(enShieldPriority.Low), _started);
             AttachEvents(w);
             watchers.TryAdd(key, w);
         }
@@ -60,7 +60,7 @@ public class ShieldMonitorService(ShieldMonitorServiceConfiguration configs) : M
         }
         if (!watchers.ContainsKey(directoryPath))
         {
-            var w = new ShieldedItemWatcher(existEntities, GetInterval(enShieldPriority.Light), _started);
+            var w = new ShieldedItemWatcher(existEntities, GetInterval(enShieldPriority.Low), _started);
             AttachEvents(w);
             watchers.TryAdd(directoryPath, w);
         }
@@ -95,8 +95,8 @@ public class ShieldMonitorService(ShieldMonitorServiceConfiguration configs) : M
 
     private TimeSpan GetInterval(enShieldPriority priority)
     {
-        // Falls back to 60 seconds when the configuration, its list or a Light entry is absent.
-        // Every watcher uses the Light interval.
+        // Falls back to 60 seconds when the configuration, its list or a Low entry is absent.
+        // Every watcher uses the Low interval.
         return TimeSpan.FromSeconds(configuration?.Intervals?.FirstOrDefault(x => x.Priority == priority)?.IntevalSeconds ?? 60);
     }
 

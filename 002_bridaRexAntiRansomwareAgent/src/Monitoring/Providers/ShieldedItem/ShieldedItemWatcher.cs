@@ -9,7 +9,6 @@ using System.Linq;
 using bridaRex.AntiRansomware.Agent.Monitoring.Interfaces;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using bridaRex.AntiRansomware.Agent.VersionControl;
 using bridaRex.AntiRansomware.Agent.Communication;
 using bridaRex.AntiRansomware.Agent.Shield;
 using bridaRex.AntiRansomware.Agent.Extensions;
@@ -99,6 +98,11 @@ namespace bridaRex.AntiRansomware.Agent.Monitoring.Providers.ShieldedItem
         }
 
         private static void OnDirectoryCreated(object sender, FileSystemEventArgs e)
+        {
+
+        }
+
+        private static void OnDirectoryRenamed(object sender, RenamedEventArgs e)
         {
 
         }

@@ -1,4 +1,5 @@
 using Serilog;
+using bridaRex.AntiRansomware.Agent.Infrastructure.Compression;
 using System;
 using System.Diagnostics;
 using System.IO;

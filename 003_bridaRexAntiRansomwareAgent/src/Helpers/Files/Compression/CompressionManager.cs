@@ -1,4 +1,5 @@
 using bridaRex.AntiRansomware.Agent.Enums;
+using bridaRex.AntiRansomware.Agent.Infrastructure.Compression;
 using System.Diagnostics;
 using System.IO.Compression;
 using System.IO;

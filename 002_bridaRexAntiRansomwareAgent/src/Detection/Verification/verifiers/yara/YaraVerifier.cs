@@ -52,16 +52,16 @@ public class YaraVerifier : IVerifier , IDisposable
         
         // A file with no path is passed on with YaraContinue and is never scanned.
         if(string.IsNullOrEmpty(suspectedFile?.FileFullName))
-            return new VerificationResult(enVerificationStatus.YaraContinue);
+            return new VerificationResult(enVerificationStatus.YaraContinue, item);
 
         var results = _scanner.ScanFile(suspectedFile?.FileFullName, _compiledRules);
         // Only rules that actually matched are reported. Any matching rule is enough to make the
-        // result Suspected.
+        // result Suspicious.
         var suspicions =results.Where(r =>  r.Matches.Count > 0);
       
         
         if (suspicions.Any())
-            return new VerificationResult(enVerificationStatus.Suspected, suspectedFile, suspicions.Select(suspicion =>
+            return new VerificationResult(enVerificationStatus.Suspicious, suspectedFile, suspicions.Select(suspicion =>
              {
                  // This is evaluated lazily, so the doubts are built only when the caller
                  // enumerates them.
@@ -89,9 +89,8 @@ public class YaraVerifier : IVerifier , IDisposable
                  };
              }));
 
-        // This is reached only when no rule matched the file, and the status returned in that case
-        // is Virus.
-        return new VerificationResult(enVerificationStatus.Virus, item);
+        // This is reached only when no rule matched the file.
+        return new VerificationResult(enVerificationStatus.NotVerified, item);
     }
 
  

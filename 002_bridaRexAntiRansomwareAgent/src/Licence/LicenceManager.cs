@@ -1,0 +1,5 @@
+namespace bridaRex.AntiRansomware.Agent.Licence;
+
+public class LicenceManager
+{
+}

@@ -1,0 +1,7 @@
+namespace bridaRex.AntiRansomware.Agent.Types.Enums
+{
+    public enum DatabasePreference
+    {
+        Default
+    }
+}
