@@ -3,28 +3,35 @@ using Xunit;
 
 namespace AgentTests;
 
-public class ShieldToolTests
+[Collection(nameof(AgentStack))]
+public class ShieldToolTests(AgentStack stack)
 {
-    /// <summary>Runs the built shield tool with an empty registry, so it starts no client.</summary>
-    internal static int RunShieldTool(params string[] args)
+    /// <summary>Runs the built shield tool as a user does, with the stack's registry.</summary>
+    internal static int RunShieldTool(AgentStack stack, params string[] args)
     {
-        var registry = Directory.CreateTempSubdirectory().FullName;
         var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
         info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "ShieldTool.dll"));
         foreach (var arg in args)
             info.ArgumentList.Add(arg);
-        info.Environment["ARW_REGISTRY_PATH"] = registry;
+        info.Environment["ARW_REGISTRY_PATH"] = stack.Registry;
         using var process = Process.Start(info)!;
         process.StandardOutput.ReadToEndAsync();
         process.StandardError.ReadToEndAsync();
-        Assert.True(process.WaitForExit(60_000));
-        return process.ExitCode;
+        Assert.True(process.WaitForExit(120_000));
+        return (sbyte)process.ExitCode;
     }
 
     [Fact]
     public void ShieldWithoutAgentExitsMinusOne()
     {
-        var file = Path.GetTempFileName();
-        Assert.Equal(-1, (sbyte)RunShieldTool("Shield", file));
+        stack.StopAgent();
+        try
+        {
+            Assert.Equal(-1, RunShieldTool(stack, "Shield", Path.GetTempFileName()));
+        }
+        finally
+        {
+            stack.StartAgent();
+        }
     }
 }
