@@ -8,9 +8,9 @@ public class AgentServiceTests(AgentStack stack)
     [Fact]
     public void StartReportsOnlineAndSigtermReportsOffline()
     {
-        AgentStack.WaitUntil(() => File.Exists(stack.EndpointStatusFile) && File.ReadAllText(stack.EndpointStatusFile).Contains("\"endPointStatus\": true"));
+        Assert.EndsWith($"\t{AgentStack.EndpointId}\ttrue", stack.StatusReports()[^1]);
         stack.StopAgent();
-        Assert.Contains("\"endPointStatus\": false", File.ReadAllText(stack.EndpointStatusFile));
+        Assert.EndsWith($"\t{AgentStack.EndpointId}\tfalse", stack.StatusReports()[^1]);
         stack.StartAgent();
     }
 }

@@ -18,6 +18,7 @@ public sealed class AgentStack : IDisposable
     public string EventLog => Path.Combine(Root, "eventlog");
     public string BackendData => Path.Combine(Root, "backend");
     private readonly StringBuilder _agentOutput = new();
+    public readonly FakeClient Client = new();
     private readonly Process _backend, _sigma;
     private Process _agent;
 
@@ -43,10 +44,12 @@ public sealed class AgentStack : IDisposable
 
     public void StartAgent()
     {
+        var reports = StatusReports().Length;
         _agent = Run(Path.Combine(AppContext.BaseDirectory, "AgentService.dll"));
         _agent.OutputDataReceived += (_, e) => { lock (_agentOutput) _agentOutput.AppendLine(e.Data); };
         _agent.BeginOutputReadLine();
-        WaitForPort(58378);
+        // The endpoint is reported online once detection has started.
+        WaitUntil(() => StatusReports().Length > reports);
     }
 
     /// <summary>Stops the agent with SIGTERM, as a service manager does.</summary>
@@ -56,7 +59,38 @@ public sealed class AgentStack : IDisposable
         Assert.True(_agent.WaitForExit(30_000));
     }
 
-    public string EndpointStatusFile => Path.Combine(BackendData, "endpoints", $"{EndpointId}.json");
+    public string TokenFile => Path.Combine(Registry, "HKEY_LOCAL_MACHINE", "SOFTWARE", "bridaRex", "ARW", "Token");
+
+    /// <summary>The agent's row for a path in the Shields table, as column name to value.</summary>
+    public static Dictionary<string, object> ShieldRow(string path)
+    {
+        using var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=/ArwDb/database.db");
+        connection.Open();
+        using var command = connection.CreateCommand();
+        command.CommandText = "SELECT * FROM Shields WHERE FullPath = $path";
+        command.Parameters.AddWithValue("$path", path);
+        using var reader = command.ExecuteReader();
+        return reader.Read() ? Enumerable.Range(0, reader.FieldCount).ToDictionary(reader.GetName, reader.GetValue) : null;
+    }
+
+    public string StoredFile(object fileGuid) => Path.Combine(BackendData, "files", fileGuid.ToString());
+
+    /// <summary>The file's State stream, as the powershell stand-in writes it.</summary>
+    public static string State(string path)
+    {
+        var info = new ProcessStartInfo("getfattr", ["--only-values", "-n", "user.State", path]) { RedirectStandardOutput = true, RedirectStandardError = true };
+        using var process = Process.Start(info)!;
+        var value = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return value;
+    }
+
+    /// <summary>The status reports the backend stand-in has recorded, one line each.</summary>
+    public string[] StatusReports()
+    {
+        var log = Path.Combine(BackendData, "endpoints", "status.log");
+        return File.Exists(log) ? File.ReadAllLines(log) : [];
+    }
 
     public static void WaitUntil(Func<bool> condition, int seconds = 30)
     {
@@ -97,6 +131,7 @@ public sealed class AgentStack : IDisposable
         foreach (var process in new[] { _agent, _sigma, _backend })
             if (!process.HasExited)
                 process.Kill(true);
+        Client.Dispose();
     }
 }
 

@@ -209,6 +209,7 @@ public class ShieldService
             UnshieldDirectories(subDirectory.FullName, shieldedDirectory);
         }
 
+        DbManager.DeleteByPath(path).GetAwaiter().GetResult();
         NotificationService.SetProgress(progressRequest, Protos.SyncStateType.Deshielded);
 
         return shieldedDirectory;
