@@ -31,6 +31,7 @@ public class ShieldService
     /// <param name="path"></param>
     public static void Shield(string path)
     {
+        lock (DbManager.SyncRoot)
         try
         {
             var isDirectory = FileHelper.IsDirectory(path);
@@ -127,6 +128,7 @@ public class ShieldService
     /// <param name="path"></param>
     public static void Unshield(string path)
     {
+        lock (DbManager.SyncRoot)
         try
         {
             var isDirectory = FileHelper.IsDirectory(path);

@@ -257,7 +257,9 @@ namespace bridaRex.AntiRansomware.Agent.Monitoring.Providers
         private void OnFileRenamed(System.IO.RenamedEventArgs e)
         {
             _logger.Debug("File Renamed! From {OldPath} to {Path}", e.OldFullPath, e.FullPath);
-            UpdateFilter(e);
+            // Only a file watcher filters by name; a directory watcher sees every file below it.
+            if (!_watcher.IncludeSubdirectories)
+                UpdateFilter(e);
             FileRenamed?.Invoke(this, e);
         }
 

@@ -27,6 +27,11 @@ public static class DbManager
     public static AgentDbContext Context;
     public static ShieldsRepository Shields;
     public static ProtectionRulesRepository ProtectionRules;
+    /// <summary>
+    /// The shared context allows one operation at a time: the shield calls and the watchers' event
+    /// handlers hold this lock while they use it.
+    /// </summary>
+    public static readonly object SyncRoot = new();
 
     /// <summary>
     /// Both repositories share one context, so SaveChanges commits changes tracked through either

@@ -56,12 +56,12 @@ namespace bridaRex.AntiRansomware.Agent.Monitoring.Providers.ShieldedItem
         {
             // Blocks the watcher's callback until database work and sync finish, so events are
             // handled one after another.
-            OnFileCreatedOrChangedAsync(sender, e).GetAwaiter().GetResult();
+            lock (DbManager.SyncRoot) OnFileCreatedOrChangedAsync(sender, e).GetAwaiter().GetResult();
         }
 
         private static void OnFileChanged(object sender, FileSystemEventArgs e)
         {
-            OnFileCreatedOrChangedAsync(sender, e).GetAwaiter().GetResult();
+            lock (DbManager.SyncRoot) OnFileCreatedOrChangedAsync(sender, e).GetAwaiter().GetResult();
         }
 
         private static async Task OnFileCreatedOrChangedAsync(object sender, FileSystemEventArgs e)
@@ -82,18 +82,18 @@ namespace bridaRex.AntiRansomware.Agent.Monitoring.Providers.ShieldedItem
 
         private static void OnFileRenamed(object sender, RenamedEventArgs e)
         {
-            OnRenameOrMove(sender, e, e.OldFullPath).GetAwaiter().GetResult();
+            lock (DbManager.SyncRoot) OnRenameOrMove(sender, e, e.OldFullPath).GetAwaiter().GetResult();
         }
 
         private static void OnFileMoved(object sender, MovedEventArgs e)
         {
-            OnRenameOrMove(sender, e, e.OldFullPath).GetAwaiter().GetResult();
+            lock (DbManager.SyncRoot) OnRenameOrMove(sender, e, e.OldFullPath).GetAwaiter().GetResult();
         }
 
         private static void OnFileDeleted(object sender, FileSystemEventArgs e)
         {
             // Only removes the record by path; nothing is synced for a delete.
-            DbManager.DeleteByPath(e.FullPath).GetAwaiter().GetResult();
+            lock (DbManager.SyncRoot) DbManager.DeleteByPath(e.FullPath).GetAwaiter().GetResult();
             _logger.Information("File deleted: {Path}", e.FullPath);
         }
 
@@ -162,8 +162,8 @@ namespace bridaRex.AntiRansomware.Agent.Monitoring.Providers.ShieldedItem
                 shieldedItem = ShieldItemManager.FromPath(fullPath, parentItemEntity);
                 shieldedItem.ExplicitlyTracked = false;
                 
-                // Marked Modified, not Added, so SaveChanges issues an update for this new entity.
-                DbManager.Context.Entry(shieldedItem).State = EntityState.Modified;
+                // Marked Added, so SaveChanges inserts the new row.
+                DbManager.Context.Entry(shieldedItem).State = EntityState.Added;
             }
             else
             {
