@@ -22,12 +22,15 @@ public class ShieldToolTests(AgentStack stack)
     }
 
     [Fact]
-    public void ShieldWithoutAgentExitsMinusOne()
+    public void ShieldWithoutAgentExitsMinusOneAndAnUnknownActionThrows()
     {
         stack.StopAgent();
         try
         {
-            Assert.Equal(-1, RunShieldTool(stack, "Shield", Path.GetTempFileName()));
+            var file = Path.GetTempFileName();
+            Assert.Equal(-1, RunShieldTool(stack, "Shield", file));
+            // The action is parsed before the agent is called: the throw ends the process.
+            Assert.DoesNotContain(RunShieldTool(stack, "Explode", file), new[] { 0, -1 });
         }
         finally
         {
