@@ -8,10 +8,11 @@ namespace AgentTests;
 public class WatcherTests(AgentStack stack)
 {
     /// <summary>A shielded folder with one file; each under its own parent, as watchers group by parent.</summary>
-    private string ShieldedFolder(out string file)
+    private string ShieldedFolder(out string file, string name = "ledger.txt")
     {
         var folder = Directory.CreateDirectory(Path.Combine(Directory.CreateTempSubdirectory("watch-").FullName, "shielded")).FullName;
-        file = Path.Combine(folder, "ledger.txt");
+        file = Path.Combine(folder, name);
+        Directory.CreateDirectory(Path.GetDirectoryName(file)!);
         File.WriteAllText(file, "opening balance");
         Assert.Equal(0, ShieldToolTests.RunShieldTool(stack, "Shield", folder));
         return folder;
@@ -48,12 +49,13 @@ public class WatcherTests(AgentStack stack)
     [Fact]
     public void RenamedFileUpdatesRowAndBackendMetadata()
     {
-        var folder = ShieldedFolder(out var file);
+        var folder = ShieldedFolder(out var file, Path.Combine("books", "ledger.txt"));
         var guid = ShieldRow(file)["FileGuid"];
-        var renamed = Path.Combine(folder, "ledger-2026.txt");
+        var renamed = Path.Combine(folder, "books", "ledger-2026.txt");
         File.Move(file, renamed);
         WaitUntil(() => ShieldRow(renamed) != null);
         Assert.Null(ShieldRow(file));
+        Assert.Equal("ledger-2026.txt", ShieldRow(renamed)["FileName"]);
         using var meta = JsonDocument.Parse(File.ReadAllText(Path.Combine(stack.StoredFile(guid), "meta.json")));
         Assert.Equal("ledger-2026.txt", meta.RootElement.GetProperty("fileName").GetString());
         Assert.Contains(stack.Client.Notifications, n => n.Message == "File updated. New file name: ledger-2026.txt");

@@ -51,7 +51,7 @@ public class ShieldItemEntity
     /// </summary>
     public void RenameAndUpdateVersion(RenamedEventArgs e)
     {
-        FileName = e.Name;
+        FileName = Path.GetFileName(e.Name);
         FullPath = e.FullPath;
         DirectoryPath = Path.GetDirectoryName(e.FullPath);
         UpdateVersionAndDate();
