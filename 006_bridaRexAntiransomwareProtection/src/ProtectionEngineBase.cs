@@ -1,5 +1,3 @@
-using CredibleAntiRansomware.Shared.Helpers.Models;
-using CredibleAntiRansomware.Shared.Http_Helpers;
 using bridaRex.Antiransomware.Protection.Models;
 using bridaRex.AntiRansomware.Agent.Protection;
 using bridaRex.AntiRansomware.Protection;
@@ -14,7 +12,7 @@ public abstract class ProtectionEngineBase : IProtectionEngine
 {
     protected Dictionary<enProtectionRuleMethod, IProtectionHandler> Handlers;
     protected Action<ProtectionCallBackData> callBack;
-    private CancellationToken token;
+    protected CancellationToken token;
 
     public abstract void Init(Action<ProtectionCallBackData> callBack);
 
@@ -24,7 +22,7 @@ public abstract class ProtectionEngineBase : IProtectionEngine
     }
 
     public List<ProtectionRule> Rules { get; private set; }
-    public bool IsBusy { get; private set; }
+    public bool IsBusy { get; protected set; }
 
     protected ProtectionEngineBase()
     {

@@ -154,7 +154,7 @@ namespace bridaRex.Antiransomware.AgentClient
                         case "Administrative Templates: Network": return enProtectionRuleCategory.AdministrativeTemplatesNetwork;
                         case "Administrative Templates: PowerShellCore": return enProtectionRuleCategory.AdministrativeTemplatesPowerShellCore;
                         case "Administrative Templates: Printers": return enProtectionRuleCategory.AdministrativeTemplatesPrinters;
-                        case "Administrative Templates: Start Menu and Taskbar": return enProtectionRuleCategory.AdministrativeTemplatesStartMenuAndTaskbar;
+                        case "Administrative Templates: Start Menu and Taskbar": return enProtectionRuleCategory.AdministrativeTemplatesStartMenuandTaskbar;
                         case "Administrative Templates: System": return enProtectionRuleCategory.AdministrativeTemplatesSystem;
                         case "Administrative Templates: Windows Components": return enProtectionRuleCategory.AdministrativeTemplatesWindowsComponents;
                         case "Microsoft Defender Antivirus": return enProtectionRuleCategory.MicrosoftDefenderAntivirus;
@@ -193,10 +193,10 @@ namespace bridaRex.Antiransomware.AgentClient
                     // =" becomes null.
                     switch (value)
                     {
-                        case "contains": return enProtectionRuleOperator.contains;
-                        case "=": return enProtectionRuleOperator.EqualTo;
-                        case ">=": return enProtectionRuleOperator.GreaterOrEqualTo;
-                        case "<=": return enProtectionRuleOperator.LessOrEqualTo;
+                        case "contains": return enProtectionRuleOperator.Contains;
+                        case "=": return enProtectionRuleOperator.Equals;
+                        case ">=": return enProtectionRuleOperator.GreaterOrEqual;
+                        case "<=": return enProtectionRuleOperator.SmallerOrEqual;
                         default: return (enProtectionRuleOperator?)null;
                     }
 
@@ -289,6 +289,7 @@ namespace bridaRex.Antiransomware.AgentClient
                 Task.Run(() =>
                 {
                     var protectionRules = DbManager.ProtectionRules.GetAll().Result;
+                    protectionEngine.InjectRules(protectionRules);
                     UpdateStatus(new ProtectionCallBackData());
                     var x = protectionEngine.PerformHardening(cancellationToken);
 

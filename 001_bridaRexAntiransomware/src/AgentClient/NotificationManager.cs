@@ -95,10 +95,8 @@ namespace bridaRex.Antiransomware.AgentClient
             if (activeNotifications.Count > 0)
             {
                 var oldest = activeNotifications[0];
+                // Close removes the window from the list through the Closed handler.
                 oldest.Close();
-                // RemoveAt still runs even when Close has already removed the window through the
-                // Closed handler.
-                activeNotifications.RemoveAt(0);
             }
         }
     }

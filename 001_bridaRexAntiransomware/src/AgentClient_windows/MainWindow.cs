@@ -201,6 +201,7 @@ namespace bridaRex.Antiransomware.AgentClient_windows
             nm_ShowSettings.Name = "nm_ShowSettings";
             nm_ShowSettings.Size = new Size(310, 22);
             nm_ShowSettings.Text = "Settings";
+            nm_ShowSettings.Click += btn_Settings_Click;
             // 
             // toolStripMenuItem3
             // 
@@ -633,6 +634,8 @@ namespace bridaRex.Antiransomware.AgentClient_windows
             // Top = 1080 - 293 - 50 = 737.
             Left = Screen.PrimaryScreen.Bounds.Width - Width - 50;
             Top = Screen.PrimaryScreen.Bounds.Height - Height - 50;
+            // Application.Run shows the form; hiding it here leaves only the tray icon.
+            Hide();
         }
 
         private void panel1_Paint(object sender, PaintEventArgs e)
@@ -654,6 +657,12 @@ namespace bridaRex.Antiransomware.AgentClient_windows
         /// </summary>
         internal void SetProgress(SetProgressRequest progress)
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(() => SetProgress(progress)));
+                return;
+            }
+
             string path = "";
             switch (progress.SyncState)
             {
@@ -676,11 +685,6 @@ namespace bridaRex.Antiransomware.AgentClient_windows
                 default:
                     break;
             }
-
-            if (InvokeRequired)
-                BeginInvoke(new Action(() =>
-                {
-                }));
         }
 
         /// <summary>
@@ -690,7 +694,7 @@ namespace bridaRex.Antiransomware.AgentClient_windows
         private void mn_Exit_Click(object sender, EventArgs e)
         {
             if (DialogResult.Yes == MessageBox.Show("Are you sure you want to exit?", "bridaRex Anti-Ransomware", MessageBoxButtons.YesNo, MessageBoxIcon.Warning))
-                System.Windows.Forms.Application.Exit();
+                System.Windows.Forms.Application.ExitThread();
         }
 
         private void btn_Settings_Click(object sender, EventArgs e)
@@ -703,6 +707,12 @@ namespace bridaRex.Antiransomware.AgentClient_windows
 
         internal void SendNotification(SetNotificationRequest notificationRequest)
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(() => SendNotification(notificationRequest)));
+                return;
+            }
+
             NotificationManager.SendNotification(notificationRequest);
         }
 
@@ -712,6 +722,9 @@ namespace bridaRex.Antiransomware.AgentClient_windows
         /// </summary>
         internal ShieldResponse UnshieldConfirmation(ShieldRequest request)
         {
+            if (InvokeRequired)
+                return (ShieldResponse)Invoke(new Func<ShieldResponse>(() => UnshieldConfirmation(request)));
+
             ShieldResponse response = new ShieldResponse();
             string message = Path.GetFileName(request.Path) + " isimli dosyanız sunucumuzdan kaldırılacaktır.Onaylıyor musunuz?";
             using (UnshieldConfirmationWindow unshieldConfirmationWindow = new UnshieldConfirmationWindow(message))

@@ -7,6 +7,7 @@ using bridaRex.Antiransomware.AgentClient.RpcServices;
 using bridaRex.Antiransomware.AgentClient_windows_;
 using Grpc.Core;
 using bridaRex.Antiransomware.Infrastructure.Communication;
+using Microsoft.EntityFrameworkCore;
 
 namespace bridaRex.Antiransomware.AgentClient_windows
 {
@@ -51,6 +52,12 @@ namespace bridaRex.Antiransomware.AgentClient_windows
             // handlers see a migrated database.
             DbManager.Init();
             DbManager.MigrateDatabase();
+            // EF Core 3.1 closes connections and begins transactions asynchronously through shims
+            // that fail under Mono (its DbConnection has those methods already, with another
+            // ValueTask), so the shared context keeps its connection open and saves without a
+            // transaction of its own.
+            DbManager.Context.Database.OpenConnection();
+            DbManager.Context.Database.AutoTransactionsEnabled = false;
 
             ApiCommunicationService.Init(new ApiCommunicationServiceConfiguration
             {

@@ -1,4 +1,3 @@
-using CredibleAntiRansomware.Shared.Helpers.Models;
 using bridaRex.AntiRansomware.Agent.Protection;
 
 namespace bridaRex.Antiransomware.Protection.Models;

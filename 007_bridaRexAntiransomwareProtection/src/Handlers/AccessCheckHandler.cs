@@ -1,5 +1,4 @@
 using bridaRex.AntiRansomware.Agent.Protection;
-using bridaRex.AntiRansomware.Agent.Response;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
@@ -97,6 +96,7 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
                 ret.Status = 2;
                 ret.Exception = ex;
                 ret.Passed = false;
+                ret.Rule = rule;
                 InvokeCallBack(rule, $"Failed Survay Rule {rule.Name}", 0, ex);
                 return ret;
             }

@@ -1,6 +1,4 @@
 using bridaRex.AntiRansomware.Agent.Protection;
-using bridaRex.AntiRansomware.Agent.Response;
-using bridaRex.AntiRansomware.Agent.Security;
 using System;
 
 namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers

@@ -1,5 +1,4 @@
 using bridaRex.AntiRansomware.Agent.Protection;
-using bridaRex.AntiRansomware.Agent.Response;
 using Microsoft.Win32;
 using System;
 using System.Linq;
@@ -15,7 +14,7 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
        
         protected override string Name => "Registery Protection";
 
-        protected override enProtectionRuleMethod Method => enProtectionRuleMethod.Registery;
+        protected override enProtectionRuleMethod Method => enProtectionRuleMethod.Registry;
     
          
         public RegistryHandler(Action<TaskStatusData> callBack) : base(callBack)
@@ -88,10 +87,10 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
 
                 switch (rule.Operator)
                 {
-                    case enProtectionRuleOperator.Equal :
+                    case enProtectionRuleOperator.Equals :
                         ret.Passed = ret.Value == rule?.RecommendedValue;
                         break;
-                    case enProtectionRuleOperator.GreaterThan:
+                    case enProtectionRuleOperator.GreaterOrEqual:
                         // Both sides must parse as double. Otherwise Passed stays false. The
                         // comparison is against DefaultValue and includes equality.
                         if(double.TryParse(ret.Value, out var v1))
@@ -101,7 +100,7 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
                         }
                         break;
              
-                    case enProtectionRuleOperator.LessThan:
+                    case enProtectionRuleOperator.SmallerOrEqual:
                         if (double.TryParse(ret.Value, out var v11))
                         {
                             if (double.TryParse(rule.DefaultValue, out var v21))

@@ -1,5 +1,4 @@
 using bridaRex.AntiRansomware.Agent.Protection;
-using bridaRex.AntiRansomware.Agent.Response;
 using System;
 
 namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers

@@ -85,3 +85,11 @@ public enum enProtectionRuleSeverity
 {
     Low,Medium,High
 }
+
+/// <summary>
+/// Survey result status; an Empty result gets no grid row.
+/// </summary>
+public enum enProtectionRuleSurvayStatus
+{
+    Empty
+}
