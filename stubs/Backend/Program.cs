@@ -53,6 +53,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using Microsoft.AspNetCore.Http.Features;
+using bridaRex.AntiRansomware.Agent.Models;
 
 var builder = WebApplication.CreateBuilder(args);
 
@@ -471,44 +472,7 @@ sealed class Store
     private static string Now() => DateTime.UtcNow.ToString("O");
 }
 
-// ---- wire shapes (the agent's models in 004/src/Models) ----
-
-class BaseResponse<T>
-{
-    public bool Success { get; set; }
-    public string Message { get; set; }
-    public T Data { get; set; }
-}
-
-class ShieldResponse
-{
-    public string Cid { get; set; }
-    public string FileName { get; set; }
-    public string FileGuid { get; set; }
-    public long Id { get; set; }
-}
-
-class EndPointSetStatusResponse
-{
-    public bool EndPointStatus { get; set; }
-}
-
-class FileDto
-{
-    public string Cid { get; set; }
-    public string FileName { get; set; }
-    public string FilePath { get; set; }
-    public string DeviceCode { get; set; }
-    public string FileDescription { get; set; }
-    public long CustomerFileId { get; set; }
-    public long FolderId { get; set; }
-    public long? DirectoryId { get; set; }
-    public string FileExtension { get; set; }
-    public string TransactionId { get; set; }
-    public long PageCount { get; set; }
-    public int Status { get; set; }
-    public long DeviceId { get; set; }
-}
+// ---- request shapes (the agent sends these from ApiCommunicationService and TokenEngine) ----
 
 class SignInRequest
 {

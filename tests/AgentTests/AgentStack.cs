@@ -64,7 +64,8 @@ public sealed class AgentStack : IDisposable
     /// <summary>The agent's row for a path in the Shields table, as column name to value.</summary>
     public static Dictionary<string, object> ShieldRow(string path)
     {
-        using var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=/ArwDb/database.db");
+        using var connection = new Microsoft.Data.Sqlite.SqliteConnection(
+            bridaRex.AntiRansomware.Agent.Infrastructure.Common.ConfigurationManager.GetConnectionString(bridaRex.AntiRansomware.Agent.Types.Enums.DatabasePreference.Default));
         connection.Open();
         using var command = connection.CreateCommand();
         command.CommandText = "SELECT * FROM Shields WHERE FullPath = $path";
