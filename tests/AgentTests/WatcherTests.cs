@@ -7,10 +7,10 @@ namespace AgentTests;
 [Collection(nameof(AgentStack))]
 public class WatcherTests(AgentStack stack)
 {
-    /// <summary>A shielded folder with one file; each under its own parent, as watchers group by parent.</summary>
-    private string ShieldedFolder(out string file, string name = "ledger.txt")
+    /// <summary>A shielded folder with one file, under a new parent unless one is given.</summary>
+    private string ShieldedFolder(out string file, string name = "ledger.txt", string parent = null)
     {
-        var folder = Directory.CreateDirectory(Path.Combine(Directory.CreateTempSubdirectory("watch-").FullName, "shielded")).FullName;
+        var folder = Directory.CreateDirectory(Path.Combine(parent ?? Directory.CreateTempSubdirectory("watch-").FullName, Path.GetRandomFileName())).FullName;
         file = Path.Combine(folder, name);
         Directory.CreateDirectory(Path.GetDirectoryName(file)!);
         File.WriteAllText(file, "opening balance");
@@ -31,6 +31,16 @@ public class WatcherTests(AgentStack stack)
         File.AppendAllText(file, ", second entry");
         WaitForVersion(file, 3);
         Assert.NotEqual(DateTime.MinValue.ToString("yyyy-MM-dd HH:mm:ss"), ShieldRow(file)["UpdateDate"]);
+    }
+
+    [Fact]
+    public void ChangeInSecondOfTwoSiblingFoldersIsUploaded()
+    {
+        var parent = Directory.CreateTempSubdirectory("watch-").FullName;
+        ShieldedFolder(out _, parent: parent);
+        ShieldedFolder(out var file, parent: parent);
+        File.AppendAllText(file, ", sibling entry");
+        WaitForVersion(file, 2);
     }
 
     [Fact]

@@ -42,8 +42,8 @@ namespace bridaRex.AntiRansomware.Agent.Detection
             // has been loaded.
             var allItems = DbManager.GetAllItems(ShieldedItemType.Directory, ShieldedItemType.File).GetAwaiter().GetResult();
 
-            //Group By required for Monitoring Directory Entitites, while files can be tracked individually
-            var watcherGroups = allItems.Where(itemEntity => itemEntity.ExplicitlyTracked).GroupBy(item => item.ItemType == ShieldedItemType.File ? item.FullPath : item.DirectoryPath);
+            //Group By required for Monitoring Files in one Directory, while directories are tracked individually
+            var watcherGroups = allItems.Where(itemEntity => itemEntity.ExplicitlyTracked).GroupBy(item => item.ItemType == ShieldedItemType.File ? item.DirectoryPath : item.FullPath);
 
             foreach (var group in watcherGroups)
             {

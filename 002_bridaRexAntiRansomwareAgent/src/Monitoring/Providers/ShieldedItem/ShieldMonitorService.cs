@@ -34,9 +34,9 @@ public class ShieldMonitorService(ShieldMonitorServiceConfiguration configs) : M
         {
             return;
         }
-        // Files are keyed by full path and other items by DirectoryPath, so items with the same
-        // DirectoryPath share one watcher.
-        var key = item.ItemType == Enums.ShieldedItemType.File ? item.FullPath : item.DirectoryPath;
+        // Files are keyed by DirectoryPath, so files in the same folder share one watcher, and other
+        // items by full path.
+        var key = item.ItemType == Enums.ShieldedItemType.File ? item.DirectoryPath : item.FullPath;
         if (!watchers.ContainsKey(key))
         {
             var w = new ShieldedItemWatcher(item, GetInterval(enShieldPriority.Low), _started);
