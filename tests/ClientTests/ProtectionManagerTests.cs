@@ -54,14 +54,14 @@ namespace ClientTests
         [Fact]
         public void Survey_ShowsARowPerRuleWithItsCurrentValue_FailedShadedBySeverity()
         {
-            SetRegistry("0", "1", "0");
+            SetRegistry("0", "3", "0");
             var manager = OpenManagerAndImport();
 
             var rows = Run(manager, "btn_StartSurvey");
             fx.Ui(() => manager.Close());
 
             Assert.Equal(("0", High), (rows["T8 equal"].Value, rows["T8 equal"].Color));
-            Assert.Equal(("1", Medium), (rows["T8 greater"].Value, rows["T8 greater"].Color));
+            Assert.Equal(("3", Medium), (rows["T8 greater"].Value, rows["T8 greater"].Color));
             Assert.Equal(("0", Low), (rows["T8 bad operator"].Value, rows["T8 bad operator"].Color));
             Assert.Equal((2, High), (rows["T8 access check"].Status, rows["T8 access check"].Color));
         }
@@ -69,7 +69,7 @@ namespace ClientTests
         [Fact]
         public void Hardening_WritesTheRecommendedValues_AndTheGridShowsThemPassing()
         {
-            SetRegistry("0", "1", "0");
+            SetRegistry("0", "3", "0");
             var manager = OpenManagerAndImport();
 
             var rows = Run(manager, "BtnStartHardening");
@@ -80,6 +80,23 @@ namespace ClientTests
             Assert.Equal(("5", Passed), (rows["T8 greater"].Value, rows["T8 greater"].Color));
             Assert.Equal(("1", Low), (rows["T8 bad operator"].Value, rows["T8 bad operator"].Color));
             Assert.Equal((2, High), (rows["T8 access check"].Status, rows["T8 access check"].Color));
+        }
+
+        [Fact]
+        public void AccessCheckInvoke_GivesItsFailureAsAResult()
+        {
+            var engine = new ProtectionEngine();
+            engine.Init(_ => { });
+            var handler = Field<Dictionary<enProtectionRuleMethod, IProtectionHandler>>(engine, "Handlers")[enProtectionRuleMethod.AccessCheck];
+
+            var result = handler.Invoke(new bridaRex.AntiRansomware.Agent.Protection.ProtectionRule
+            {
+                Name = "T8 access check", Method = enProtectionRuleMethod.AccessCheck, MethodArgument = "SeBackupPrivilege", RecommendedValue = "Administrators"
+            });
+
+            // advapi32 is not there under Mono, so the grant fails.
+            Assert.Equal((2, -1), (result.Status, result.Success));
+            Assert.IsType<DllNotFoundException>(result.Exception);
         }
 
         private static void SetRegistry(string equal, string greater, string badOperator)

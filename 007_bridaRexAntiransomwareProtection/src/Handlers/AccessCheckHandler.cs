@@ -13,6 +13,8 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
 
         // Define the constants
         private const int ERROR_SUCCESS = 0;
+        private const uint POLICY_CREATE_ACCOUNT = 0x00000010;
+        private const uint POLICY_LOOKUP_NAMES = 0x00000800;
         // Define the P/Invoke signatures
 
         [StructLayout(LayoutKind.Sequential)]
@@ -32,6 +34,15 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
             public ushort Length;
             public ushort MaximumLength;
             public IntPtr Buffer;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        struct LSA_TRANSLATED_SID2
+        {
+            public int Use;
+            public IntPtr Sid;
+            public int DomainIndex;
+            public uint Flags;
         }
 
         [DllImport("advapi32.dll", SetLastError = true)]
@@ -67,9 +78,32 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
         {
         }
 
+        /// <summary>
+        /// Grants the right named in rule.MethodArgument to each account named in
+        /// RecommendedValue (comma-separated). A failure sets Status 2 and Success -1 and is
+        /// reported through the callback.
+        /// </summary>
         public override ExecutionResult Invoke(ProtectionRule rule)
         {
-            return null;
+            var ret = new ExecutionResult { Status = 0 };
+            try
+            {
+                foreach (var accountName in rule.RecommendedValue.Split(','))
+                {
+                    AddUserRightToAccount(accountName.Trim(), rule.MethodArgument);
+                }
+                ret.Success = 0;
+                ret.Status = 1;
+            }
+            catch (Exception ex)
+            {
+                ret.Status = 2;
+                ret.Success = -1;
+                ret.Exception = ex;
+                InvokeCallBack(rule, $"Failed Executing Rule {rule.Name}", 0, ex);
+            }
+
+            return ret;
         }
 
         public override ExecutionResult SetDefault(ProtectionRule rule)
@@ -88,8 +122,20 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
             try
             {
                 var rees = ListAccountsWithUserRight(rule.MethodArgument);
+                ret.Value = string.Join(",", rees);
                 ret.Status = 1;
-                return new SurveyResult { };
+                ret.Rule = rule;
+
+                switch (rule.Operator)
+                {
+                    case enProtectionRuleOperator.Equals:
+                        ret.Passed = ret.Value == rule.RecommendedValue;
+                        break;
+                    case enProtectionRuleOperator.Contains:
+                        ret.Passed = ret.Value.Contains(rule.RecommendedValue ?? "");
+                        break;
+                }
+                return ret;
             }
             catch (Exception ex)
             {
@@ -197,6 +243,8 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
         static void AddUserRightToAccount(string accountName, string userRight)
         {
             IntPtr policyHandle = IntPtr.Zero;
+            IntPtr referencedDomains = IntPtr.Zero;
+            IntPtr sids = IntPtr.Zero;
             LSA_OBJECT_ATTRIBUTES objectAttributes = new LSA_OBJECT_ATTRIBUTES();
             LSA_UNICODE_STRING systemName = new LSA_UNICODE_STRING();
             LSA_UNICODE_STRING userRightString = new LSA_UNICODE_STRING
@@ -205,10 +253,12 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
                 Length = (ushort)(userRight.Length * 2),
                 MaximumLength = (ushort)((userRight.Length + 1) * 2)
             };
+            LSA_UNICODE_STRING[] accountNameStringArray = null;
 
             try
             {
-                uint result = LsaOpenPolicy(ref systemName, ref objectAttributes, 0x00000800, out policyHandle);
+                // Adding a right to an account that holds none yet creates the account object.
+                uint result = LsaOpenPolicy(ref systemName, ref objectAttributes, POLICY_LOOKUP_NAMES | POLICY_CREATE_ACCOUNT, out policyHandle);
                 if (result != 0)
                 {
                     throw new Exception("LsaOpenPolicy failed with error code: " + LsaNtStatusToWinError(result));
@@ -216,7 +266,7 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
 
                 // This is a single-element array because LsaLookupNames2 is called with count 1,
                 // and the count must match the array length.
-                LSA_UNICODE_STRING[] accountNameStringArray = new LSA_UNICODE_STRING[]
+                accountNameStringArray = new LSA_UNICODE_STRING[]
                 {
                     new LSA_UNICODE_STRING
                     {
@@ -226,15 +276,14 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
                     }
                 };
 
-                result = LsaLookupNames2(policyHandle, 0, 1, accountNameStringArray, out IntPtr referencedDomains, out IntPtr sids);
+                result = LsaLookupNames2(policyHandle, 0, 1, accountNameStringArray, out referencedDomains, out sids);
                 if (result != 0)
                 {
                     throw new Exception("LsaLookupNames2 failed with error code: " + LsaNtStatusToWinError(result));
                 }
 
-                // With count 1, the first pointer-sized field of the returned block is the
-                // account's SID.
-                IntPtr sid = Marshal.ReadIntPtr(sids);
+                // With count 1, the returned block holds one translated SID.
+                IntPtr sid = Marshal.PtrToStructure<LSA_TRANSLATED_SID2>(sids).Sid;
 
                 result = LsaAddAccountRights(policyHandle, sid, new LSA_UNICODE_STRING[] { userRightString }, 1);
                 if (result != 0)
@@ -244,13 +293,26 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
             }
             finally
             {
+                if (sids != IntPtr.Zero)
+                {
+                    LsaFreeMemory(sids);
+                }
+
+                if (referencedDomains != IntPtr.Zero)
+                {
+                    LsaFreeMemory(referencedDomains);
+                }
+
                 if (policyHandle != IntPtr.Zero)
                 {
                     LsaClose(policyHandle);
                 }
 
-                // Only the user right string is freed here. The policy handle is closed first,
-                // while the string buffer is still valid.
+                // The policy handle is closed first, while the string buffers are still valid.
+                if (accountNameStringArray != null)
+                {
+                    Marshal.FreeHGlobal(accountNameStringArray[0].Buffer);
+                }
                 Marshal.FreeHGlobal(userRightString.Buffer);
             }
         }

@@ -92,10 +92,10 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
                         break;
                     case enProtectionRuleOperator.GreaterOrEqual:
                         // Both sides must parse as double. Otherwise Passed stays false. The
-                        // comparison is against DefaultValue and includes equality.
+                        // comparison is against RecommendedValue and includes equality.
                         if(double.TryParse(ret.Value, out var v1))
                         {
-                            if (double.TryParse(rule.DefaultValue, out var v2))
+                            if (double.TryParse(rule.RecommendedValue, out var v2))
                                 ret.Passed = v1 >= v2;
                         }
                         break;
@@ -103,7 +103,7 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
                     case enProtectionRuleOperator.SmallerOrEqual:
                         if (double.TryParse(ret.Value, out var v11))
                         {
-                            if (double.TryParse(rule.DefaultValue, out var v21))
+                            if (double.TryParse(rule.RecommendedValue, out var v21))
                                 ret.Passed = v11 <= v21;
                         }
                         break;
