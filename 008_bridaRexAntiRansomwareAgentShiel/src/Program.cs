@@ -20,13 +20,12 @@ internal class Program
     {
         Trace.Listeners.Add(new ConsoleTraceListener());
 
-        if (args.Length == 0)
+        if (args.Length < 2)
             return 0;
 
         // Throws ArgumentException for an unknown action name; this happens before logging is set
         // up and outside the try, so it is not logged.
         ShieldRequest.Types.ShieldActionType action = Enum.Parse<ShieldRequest.Types.ShieldActionType>(args[0]);
-        // A single argument throws IndexOutOfRangeException here, also outside the try.
         var path = args[1];
 
         bool isAgentServiceStarted = false;

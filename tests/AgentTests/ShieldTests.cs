@@ -54,7 +54,7 @@ public class ShieldTests(AgentStack stack)
         var stored = stack.StoredFile(ShieldRow(path)["FileGuid"]);
 
         stack.Client.Confirm = false;
-        Assert.Equal(0, Shield("Unshield", path));
+        Assert.Equal(-1, Shield("Unshield", path));
         Assert.NotNull(ShieldRow(path));
         Assert.True(Directory.Exists(stored));
 
@@ -62,6 +62,33 @@ public class ShieldTests(AgentStack stack)
         Assert.Equal(0, Shield("Unshield", path));
         Assert.Null(ShieldRow(path));
         Assert.False(Directory.Exists(stored));
+    }
+
+    [Fact]
+    public void UnshieldRefusedByTheServerIsNotReportedDeshielded()
+    {
+        var folder = Directory.CreateTempSubdirectory("shield-").FullName;
+        var inFolder = NewFile("a.txt", folder);
+        var single = NewFile();
+        Assert.Equal(0, Shield("Shield", folder));
+        Assert.Equal(0, Shield("Shield", single));
+        var token = File.ReadAllText(stack.TokenFile);
+        File.WriteAllText(stack.TokenFile, "forged");
+        stack.Client.Confirm = true;
+        try
+        {
+            var seen = stack.Client.Progress.Count;
+            Shield("Unshield", single);
+            Shield("Unshield", folder);
+            var states = stack.Client.Progress.Skip(seen).Where(p => p.FilePath == single || p.FilePath == inFolder).Select(p => p.SyncState).ToList();
+            Assert.Contains(SyncStateType.SendFailed, states);
+            Assert.DoesNotContain(SyncStateType.Deshielded, states);
+            Assert.All(new[] { single, inFolder }, path => Assert.NotNull(ShieldRow(path)));
+        }
+        finally
+        {
+            File.WriteAllText(stack.TokenFile, token);
+        }
     }
 
     [Fact]

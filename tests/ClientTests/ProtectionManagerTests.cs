@@ -14,13 +14,14 @@ namespace ClientTests
         private const string Key = @"HKEY_LOCAL_MACHINE\SOFTWARE\ClientTests";
 
         // Header and 14 columns as the form maps them: three registry rules (the third with a bad
-        // operator, the second with an unknown category) and one access check.
+        // operator, the second with an unknown category) and one access check, the last line with no
+        // newline after it.
         private const string Csv =
             "Id,Category,Name ,Method ,MethodArgument ,RegistryPath ,RegistryItem ,ClassName ,Namespace ,Property ,DefaultValue ,RecommendedValue ,Operator ,Severity \n" +
             "T8-1,Security Options,T8 equal,Registry,,HKLM:\\SOFTWARE\\ClientTests,EqualItem,,,,0,1,=,High\n" +
             "T8-2,No Such Category,T8 greater,Registry,,HKLM:\\SOFTWARE\\ClientTests,GreaterItem,,,,2,5,>=,Medium\n" +
             "T8-3,Account Policies,T8 bad operator,Registry,,HKLM:\\SOFTWARE\\ClientTests,BadOperatorItem,,,,0,1, =,Low\n" +
-            "T8-4,User Rights Assignment,T8 access check,AccessCheck,SeBackupPrivilege,,,,,,,Administrators,contains,High\n";
+            "T8-4,User Rights Assignment,T8 access check,AccessCheck,SeBackupPrivilege,,,,,,,Administrators,contains,High";
 
         private static readonly Color High = Color.FromArgb(255, 170, 170);
         private static readonly Color Medium = Color.FromArgb(255, 200, 200);
@@ -75,11 +76,29 @@ namespace ClientTests
             var rows = Run(manager, "BtnStartHardening");
             fx.Ui(() => manager.Close());
 
-            Assert.Equal(new object[] { "1", "5", "1" }, new[] { "EqualItem", "GreaterItem", "BadOperatorItem" }.Select(n => Registry.GetValue(Key, n, null)));
+            Assert.Equal(new object[] { 1, 5, 1 }, new[] { "EqualItem", "GreaterItem", "BadOperatorItem" }.Select(n => Registry.GetValue(Key, n, null)));
             Assert.Equal(("1", Passed), (rows["T8 equal"].Value, rows["T8 equal"].Color));
             Assert.Equal(("5", Passed), (rows["T8 greater"].Value, rows["T8 greater"].Color));
             Assert.Equal(("1", Low), (rows["T8 bad operator"].Value, rows["T8 bad operator"].Color));
             Assert.Equal((2, High), (rows["T8 access check"].Status, rows["T8 access check"].Color));
+        }
+
+        [Fact]
+        public void SystemWideSurvey_WithAFailedRule_IsNotPassed()
+        {
+            SetRegistry("0", "3", "0");
+            var engine = new ProtectionEngine();
+            engine.Init(_ => { });
+            engine.InjectRules(new List<bridaRex.AntiRansomware.Agent.Protection.ProtectionRule>
+            {
+                new bridaRex.AntiRansomware.Agent.Protection.ProtectionRule
+                {
+                    Identifier = "T8-1", Name = "T8 equal", Method = enProtectionRuleMethod.Registry, RegistryPath = @"HKLM:\SOFTWARE\ClientTests",
+                    RegistryItem = "EqualItem", RecommendedValue = "1", Operator = enProtectionRuleOperator.Equals
+                }
+            });
+
+            Assert.False(engine.PerformSystemWideSurvey(CancellationToken.None).Passed);
         }
 
         [Fact]

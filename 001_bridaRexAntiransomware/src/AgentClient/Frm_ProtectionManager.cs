@@ -229,10 +229,12 @@ namespace bridaRex.Antiransomware.AgentClient
 
                     if (rowItems != null && rowItems.Length > 0)
                     {
-                        // Index 0 is the header row. The last element is left out as the empty
-                        // piece after the final newline.
-                        for (int i = 1; i < rowItems.Length - 1; i++)
+                        // Index 0 is the header row. Blank lines, such as the empty piece after a
+                        // final newline, are skipped.
+                        for (int i = 1; i < rowItems.Length; i++)
                         {
+                            if (string.IsNullOrWhiteSpace(rowItems[i]))
+                                continue;
                             // This splits only on commas followed by an even number of quotes up
                             // to the end of the line, so commas inside quoted fields are kept. For
                             // example, a,"b,c",d gives a / "b,c" / d. The quote characters stay in

@@ -87,8 +87,7 @@ public class NotificationService
         DirectoryInfo dirInfo = new DirectoryInfo(fullPath);
 
         var desktopIniPath = new FileInfo(Path.Combine(dirInfo.FullName, "desktop.ini"));
-        // The first call only creates desktop.ini with the shell info and does not write the State
-        // key. The state is written only on later calls, once the file already exists.
+        // The first call creates desktop.ini with the shell info; every call then writes the State key.
         if (desktopIniPath.Exists == false)
         {
             using (StreamWriter writer = new StreamWriter(desktopIniPath.FullName))
@@ -103,11 +102,9 @@ public class NotificationService
             // read the desktop.ini of that folder.
             dirInfo.Attributes |= FileAttributes.System;
         }
-        else
-        {
-            IniEditor iniEditor = new IniEditor(desktopIniPath.FullName);
-            iniEditor.Write(syncState, state, ".ShellClassInfo");
-        }
+
+        IniEditor iniEditor = new IniEditor(desktopIniPath.FullName);
+        iniEditor.Write(syncState, state, ".ShellClassInfo");
     }
     
     /// <summary>
@@ -121,7 +118,7 @@ public class NotificationService
         // strings. For example, O'Neil becomes O''Neil.
         var escapedPath = fullPath?.Replace("'", "''");
         var escapedState = state?.Replace("'", "''");
-        Process process = Process.Start("powershell.exe",
+        using Process process = Process.Start("powershell.exe",
             $"Set-content -path '{escapedPath}' -stream '{syncState}' -Value '{escapedState}' ");
         // The call blocks until PowerShell exits, which means one process is started for each file
         // update.

@@ -65,8 +65,7 @@ public class ShieldCommunicationService:ShieldCommunicationRpc.ShieldCommunicati
             Path = request.Path
         });
 
-        // The item is unshielded only if the confirmation succeeds. The response reports success
-        // and the Unshielded state either way.
+        // The item is unshielded only if the confirmation succeeds, and the response says which.
         if (response.Success)
         {
             ShieldService.Unshield(request.Path);
@@ -74,8 +73,8 @@ public class ShieldCommunicationService:ShieldCommunicationRpc.ShieldCommunicati
         
         return Task.FromResult(new ShieldResponse()
         {
-            Success = true,
-            State = ShieldResponse.Types.ShieldState.Unshielded,
+            Success = response.Success,
+            State = response.Success ? ShieldResponse.Types.ShieldState.Unshielded : ShieldResponse.Types.ShieldState.Shielded,
             Error = null
         });
     }

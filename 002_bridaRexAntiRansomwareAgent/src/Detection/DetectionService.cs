@@ -89,7 +89,7 @@ namespace bridaRex.AntiRansomware.Agent.Detection
                 SuspectedFile suspectedFile = new SuspectedFile
                 {
                     FileFullName = e.FullPath,
-                    EventType = e.GetType().ToString(),
+                    EventType = e.ChangeType.ToString(),
                     EventDatetime = DateTime.UtcNow,
                     MonitorName = sender?.GetType().ToString() ?? string.Empty
                 };

@@ -11,8 +11,7 @@ namespace bridaRex.AntiRansomware.Agent.Services
     {
         private readonly static Serilog.ILogger _logger = Serilog.Log.ForContext<BrotliCompressionService>();
         /// <summary>
-        /// One stopwatch per instance that is never reset, so the elapsed time adds up across calls
-        /// on the same instance.
+        /// One stopwatch per instance, restarted by each call, so the elapsed time is that call's.
         /// </summary>
         private readonly Stopwatch _timer = new Stopwatch();
 
@@ -22,7 +21,7 @@ namespace bridaRex.AntiRansomware.Agent.Services
             _logger.Information("Size before compression " + ((float)contentBytes.Length / 1024 / 1024).ToString() + " MB");
             try
             {
-                this._timer.Start();
+                this._timer.Restart();
                 using var outStream = new MemoryStream();
                 byte[] compressedBytes;
 
@@ -51,7 +50,7 @@ namespace bridaRex.AntiRansomware.Agent.Services
         /// </summary>
         public async Task<byte[]> UnCompress(byte[] contentBytes)
         {
-            this._timer.Start();
+            this._timer.Restart();
             using var resultStream = new MemoryStream();
             using var compressedFileStream = new MemoryStream(contentBytes);
             await using var brotliStream = new BrotliStream(compressedFileStream, CompressionMode.Decompress);

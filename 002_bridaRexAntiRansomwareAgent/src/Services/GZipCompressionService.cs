@@ -11,8 +11,8 @@ namespace bridaRex.AntiRansomware.Agent.Services
     {
         private readonly static Serilog.ILogger _logger = Serilog.Log.ForContext<GZipCompressionService>();
         /// <summary>
-        /// The timer is shared by Compress and UnCompress and is never reset, so reported times add
-        /// up over the life of the instance.
+        /// The timer is shared by Compress and UnCompress and restarted by each call, so each reported
+        /// time is that call's.
         /// </summary>
         private readonly Stopwatch _timer = new Stopwatch();
 
@@ -22,7 +22,7 @@ namespace bridaRex.AntiRansomware.Agent.Services
 
             try
             {
-                this._timer.Start();
+                this._timer.Restart();
 
                 using var outStream = new MemoryStream();
                 // The GZipStream must be disposed before outStream is read, so that the gzip
@@ -49,7 +49,7 @@ namespace bridaRex.AntiRansomware.Agent.Services
         /// </summary>
         public async Task<byte[]> UnCompress(byte[] contentBytes)
         {
-            this._timer.Start();
+            this._timer.Restart();
 
             using var resultStream = new MemoryStream();
             using var compressedFileStream = new MemoryStream(contentBytes);

@@ -15,7 +15,7 @@ namespace bridaRex.AntiRansomware.Agent.Services
 
             try
             {
-                _timer.Start();
+                _timer.Restart();
                 using var outStream = new MemoryStream();
                 // leaveOpen is true so outStream is still usable after the archive is disposed.
                 // The archive must be disposed before ToArray so that the central directory gets
@@ -46,7 +46,7 @@ namespace bridaRex.AntiRansomware.Agent.Services
 
         public async Task<byte[]> UnCompress(byte[] contentBytes)
         {
-            _timer.Start();
+            _timer.Restart();
             using var resultStream = new MemoryStream();
             using var compressedFileStream = new MemoryStream(contentBytes);
             using var zipArchive = new ZipArchive(compressedFileStream, ZipArchiveMode.Read);

@@ -161,13 +161,13 @@ public class ShieldService
                 if (resutl.Success)
                 {
                     DbManager.DeleteByPath(dbShieldedFile.FullPath).GetAwaiter().GetResult();
+                    NotificationService.SetProgress(progressRequest, Protos.SyncStateType.Deshielded);
                 }
-
-                NotificationService.SetProgress(progressRequest, Protos.SyncStateType.Deshielded);
             }
         }
-        catch (Exception)
+        catch (Exception exception)
         {
+            _logger.Error(exception, "An error occurred in {MethodName}", nameof(Unshield));
         }
     }
 
@@ -201,8 +201,8 @@ public class ShieldService
             if (resutl.Success)
             {
                 DbManager.DeleteByPath(dbShieldedFile.FullPath).GetAwaiter().GetResult();
+                NotificationService.SetProgress(fileProgressRequest, Protos.SyncStateType.Deshielded);
             }
-            NotificationService.SetProgress(fileProgressRequest, Protos.SyncStateType.Deshielded);
         }
 
         var subDirectories = directoryInfo.GetDirectories();

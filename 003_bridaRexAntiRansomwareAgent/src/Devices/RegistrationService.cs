@@ -40,7 +40,7 @@ namespace bridaRex.AntiRansomware.Agent.Devices
 
         public static void RemoveApplicationKeys()
         {
-            var baseKey = GetBaseKeyResource();
+            using var baseKey = GetBaseKeyResource();
             // DeleteSubKey removes only a key without subkeys and throws when the key does not
             // exist.
             baseKey?.DeleteSubKey(KeyPath);
@@ -52,11 +52,11 @@ namespace bridaRex.AntiRansomware.Agent.Devices
             // stored value unchanged.
             if (key == null || data == null)
                 return;
-            var baseKey = GetBaseKeyResource();
+            using var baseKey = GetBaseKeyResource();
             // CreateSubKey opens the key if it already exists, so values are overwritten instead
             // of duplicated.
-            baseKey = baseKey.CreateSubKey(KeyPath);
-            baseKey?.SetValue(key, data);
+            using var subKey = baseKey.CreateSubKey(KeyPath);
+            subKey?.SetValue(key, data);
         }
         internal static void SetActivatedData(string activationCode, DeviceLicence data)
         {
@@ -115,9 +115,9 @@ namespace bridaRex.AntiRansomware.Agent.Devices
         /// </summary>
         static string GetValue(string key, string defaultValue)
         {
-            RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-            baseKey = baseKey.OpenSubKey(KeyPath);
-            return baseKey?.GetValue(key, defaultValue)?.ToString() ?? defaultValue;
+            using RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            using RegistryKey subKey = baseKey.OpenSubKey(KeyPath);
+            return subKey?.GetValue(key, defaultValue)?.ToString() ?? defaultValue;
         }
     }
 }

@@ -15,6 +15,8 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
         private const int ERROR_SUCCESS = 0;
         private const uint POLICY_CREATE_ACCOUNT = 0x00000010;
         private const uint POLICY_LOOKUP_NAMES = 0x00000800;
+        private const uint POLICY_VIEW_LOCAL_INFORMATION = 0x00000001;
+        private const uint STATUS_NO_MORE_ENTRIES = 0x8000001A;
         // Define the P/Invoke signatures
 
         [StructLayout(LayoutKind.Sequential)]
@@ -151,9 +153,9 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
         }
 
         /// <summary>
-        /// Returns "DOMAIN\name" for each account that holds userRight on the local machine. It
-        /// throws on any LSA failure and on the first SID that cannot be resolved, so no partial
-        /// list is ever returned.
+        /// Returns "DOMAIN\name" for each account that holds userRight on the local machine, none
+        /// when no account holds it. It throws on any other LSA failure and on the first SID that
+        /// cannot be resolved, so no partial list is ever returned.
         /// </summary>
         static List<string> ListAccountsWithUserRight(string userRight)
         {
@@ -176,13 +178,16 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
             try
             {
                 // A zeroed systemName and zeroed attributes open the policy of the local system.
-                uint result = LsaOpenPolicy(ref systemName, ref objectAttributes, 0x00000800, out policyHandle);
+                uint result = LsaOpenPolicy(ref systemName, ref objectAttributes, POLICY_VIEW_LOCAL_INFORMATION | POLICY_LOOKUP_NAMES, out policyHandle);
                 if (result != 0)
                 {
                     throw new Exception("LsaOpenPolicy failed with error code: " + LsaNtStatusToWinError(result));
                 }
 
                 result = LsaEnumerateAccountsWithUserRight(policyHandle, ref userRightString, out buffer, out countReturned);
+                // No account holds the right.
+                if (result == STATUS_NO_MORE_ENTRIES)
+                    return accounts;
                 if (result != 0)
                 {
                     throw new Exception("LsaEnumerateAccountsWithUserRight failed with error code: " + LsaNtStatusToWinError(result));

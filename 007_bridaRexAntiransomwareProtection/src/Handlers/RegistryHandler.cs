@@ -22,7 +22,7 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
         }
 
         /// <summary>
-        /// Writes RecommendedValue. Success 0 with Status 1 means it was applied; Success -1 with
+        /// Writes RecommendedValue, a whole number as a DWORD and anything else as a string. Success 0 with Status 1 means it was applied; Success -1 with
         /// Status 2 means it failed, and the exception is kept and reported.
         /// </summary>
         public override ExecutionResult Invoke(ProtectionRule rule)
@@ -30,7 +30,7 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
             var ret = new ExecutionResult { Status = 0 };
             try
             {
-                Registry.SetValue(EnsureKeyName(rule.RegistryPath), rule.RegistryItem, rule.RecommendedValue);
+                Registry.SetValue(EnsureKeyName(rule.RegistryPath), rule.RegistryItem, int.TryParse(rule.RecommendedValue, out var number) ? number : (object)rule.RecommendedValue);
                 ret.Success =0;
                 ret.Status = 1;
 
@@ -54,7 +54,7 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
             var ret = new ExecutionResult { Status = 0 };
             try
             {
-                Registry.SetValue(EnsureKeyName(rule.RegistryPath), rule.RegistryItem, rule.DefaultValue);
+                Registry.SetValue(EnsureKeyName(rule.RegistryPath), rule.RegistryItem, int.TryParse(rule.DefaultValue, out var number) ? number : (object)rule.DefaultValue);
                 ret.Success = 0;
 
                 ret.Status = 1;

@@ -7,8 +7,8 @@ namespace bridaRex.AntiRansomware.Agent.Infrastructure.Compression
     public class BrotliCompressionService : ICompressionService
     {
         /// <summary>
-        /// The stopwatch is an instance field and is started without a reset, so elapsed time
-        /// accumulates across calls on the same instance.
+        /// The stopwatch is an instance field and is restarted by each call, so elapsed time is
+        /// that call's.
         /// </summary>
         private readonly Stopwatch _timer = new();
 
@@ -18,7 +18,7 @@ namespace bridaRex.AntiRansomware.Agent.Infrastructure.Compression
         {
             // Size is logged in MB as bytes / 1024 / 1024, so 3145728 bytes logs as 3.
             _logger.Information("Size before compression " + contentBytes.Length / 1024f / 1024f + " MB");
-            _timer.Start();
+            _timer.Restart();
             await using var outStream = new MemoryStream();
             // The inner using must close the BrotliStream before ToArray, since disposing it
             // flushes the final compressed block; reading outStream inside the block would give
@@ -35,7 +35,7 @@ namespace bridaRex.AntiRansomware.Agent.Infrastructure.Compression
 
         public async Task<byte[]> UnCompress(byte[] contentBytes)
         {
-            _timer.Start();
+            _timer.Restart();
             await using var resultStream = new MemoryStream();
             await using (var compressedFileStream = new MemoryStream(contentBytes))
             await using (var compressionStream = new BrotliStream(compressedFileStream, CompressionMode.Decompress))

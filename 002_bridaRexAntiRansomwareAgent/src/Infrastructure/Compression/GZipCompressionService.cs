@@ -18,7 +18,7 @@ namespace bridaRex.AntiRansomware.Agent.Infrastructure.Compression
         {
             // Logged in MB as bytes / 1024 / 1024; for example 1048576 bytes logs as 1.
             _logger.Information("Size before compression " + contentBytes.Length / 1024f / 1024f + " MB");
-            _timer.Start();
+            _timer.Restart();
             await using var outStream = new MemoryStream();
             // Disposing the GZipStream at the end of this block writes the trailer; outStream must
             // be read only after that, which is why ToArray follows the block.
@@ -34,7 +34,7 @@ namespace bridaRex.AntiRansomware.Agent.Infrastructure.Compression
 
         public async Task<byte[]> UnCompress(byte[] contentBytes)
         {
-            _timer.Start();
+            _timer.Restart();
             await using var resultStream = new MemoryStream();
             await using (var compressedFileStream = new MemoryStream(contentBytes))
             await using (var compressionStream = new GZipStream(compressedFileStream, CompressionMode.Decompress))

@@ -17,7 +17,7 @@ namespace bridaRex.AntiRansomware.Agent.Infrastructure.Compression
         public async Task<byte[]> Compress(byte[] contentBytes, string fileName, CompressionLevel compressionLevel)
         {
             _logger.Information("Size before compression " + contentBytes.Length / 1024f / 1024f + " MB");
-            _timer.Start();
+            _timer.Restart();
             await using var outStream = new MemoryStream();
             // leaveOpen is true so that disposing the archive, which writes the central directory,
             // leaves outStream readable for ToArray afterwards.
@@ -39,7 +39,7 @@ namespace bridaRex.AntiRansomware.Agent.Infrastructure.Compression
 
         public async Task<byte[]> UnCompress(byte[] contentBytes)
         {
-            _timer.Start();
+            _timer.Restart();
 
             await using var resultStream = new MemoryStream();
 

@@ -215,7 +215,10 @@ namespace bridaRex.AntiRansomware.Agent.Monitoring.Providers
 
             lock (_lockObject)
             {
-                _deletedItemBuffer.Remove(signature, out _);
+                // Only this delete leaves the buffer; other same-named deletes keep waiting for a create.
+                if (_deletedItemBuffer.TryGetValue(signature, out var items) &&
+                    items.RemoveAll(x => x.FullPath == eventArgs.FullPath) > 0 && items.Count == 0)
+                    _deletedItemBuffer.Remove(signature, out _);
                 OnFileDeleted(eventArgs);
             }
         }

@@ -19,6 +19,19 @@ namespace bridaRex.AntiRansomware.Agent.Devices.DeviceIdprovider
         /// </summary>
         protected void CalculateDeviceId(Guid value) => DeviceId = DeviceId == Guid.Empty ? value : Combine(DeviceId, value);
 
+        /// <summary>
+        /// A value in GUID form is taken as it is; any other value, such as a vendor serial number,
+        /// is MD5-hashed into one.
+        /// </summary>
+        protected static Guid ToGuid(string value)
+        {
+            if (Guid.TryParse(value, out var id))
+                return id;
+
+            using (MD5 md5 = MD5.Create())
+                return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(value)));
+        }
+
         protected Guid Combine(Guid x, Guid y)
         {
             try

@@ -1,13 +1,14 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
 namespace bridaRex.AntiRansomware.Agent.Devices.DeviceIdprovider
 {
     /// <summary>
-    /// Each Use method parses its source with Guid.Parse, which throws when the content is not in
-    /// GUID form.
+    /// The machine and product ids are parsed with Guid.Parse, which throws when the content is not
+    /// in GUID form; the board serial is turned into one.
     /// </summary>
     public class LinuxDeviceIdProvider : DeviceIdProviderBase
     {
@@ -20,9 +21,9 @@ namespace bridaRex.AntiRansomware.Agent.Devices.DeviceIdprovider
             if (File.Exists(path)) uuid = getFromFile(path, false);
             else
             {
-                // Both branches use the same path; when the file is missing, getFromFile returns
-                // empty and no value is added.
-                path = "/var/lib/dbus/machine-id";
+                // Without the dbus copy, the system machine id is used; when that file is missing
+                // too, getFromFile returns empty and no value is added.
+                path = "/etc/machine-id";
                 uuid = getFromFile(path, false);
             }
 
@@ -67,7 +68,7 @@ namespace bridaRex.AntiRansomware.Agent.Devices.DeviceIdprovider
 
             if (File.Exists(path)) uuid = getFromFile(path, false);
 
-            if (uuid != string.Empty) CalculateDeviceId(Guid.Parse(uuid));
+            if (uuid != string.Empty) CalculateDeviceId(ToGuid(uuid));
 
             return this;
         }
@@ -86,7 +87,8 @@ namespace bridaRex.AntiRansomware.Agent.Devices.DeviceIdprovider
                     contents = sr.ReadToEnd();
                 }
 
-                contents = contents.Trim();
+                // The CPU clock figure changes from one read to the next, so it is left out.
+                contents = string.Join("\n", contents.Trim().Split('\n').Where(line => !line.StartsWith("cpu MHz")));
 
                 if (!hashContents)
                 {

@@ -5,12 +5,12 @@ namespace bridaRex.AntiRansomware.Agent.Devices.DeviceIdprovider
     public class MacDeviceIdProvider : DeviceIdProviderBase
     {
         /// <summary>
-        /// The command output must parse as a GUID, or Guid.Parse throws and no id is added.
+        /// The serial number is turned into a GUID, since it is not in GUID form.
         /// </summary>
         public MacDeviceIdProvider UseIOPlatformSerialNumber()
         {
             var uuid = Execute("ioreg -l | grep IOPlatformSerialNumber | sed 's/.*= //' | sed 's/\"//g'");
-            var id = Guid.Parse(uuid);
+            var id = ToGuid(uuid);
 
             CalculateDeviceId(id);
 
@@ -19,8 +19,8 @@ namespace bridaRex.AntiRansomware.Agent.Devices.DeviceIdprovider
 
         public MacDeviceIdProvider UseSystemDriveSerialNumber()
         {
-            var uuid = Execute(@"system_profiler SPSerialATADataType | sed -En 's/.*Serial Number: ([\d\w]*)//p'");
-            var id = Guid.Parse(uuid);
+            var uuid = Execute(@"system_profiler SPSerialATADataType | sed -En 's/.*Serial Number: ([\d\w]*)/\1/p'");
+            var id = ToGuid(uuid);
 
             CalculateDeviceId(id);
 

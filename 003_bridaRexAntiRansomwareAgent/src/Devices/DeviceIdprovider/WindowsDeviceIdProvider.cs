@@ -14,9 +14,7 @@ namespace bridaRex.AntiRansomware.Agent.Devices.DeviceIdprovider
         {
             try
             {
-                // A new random GUID is used, so the combined identifier changes every time it is
-                // computed.
-                var machineId = Guid.NewGuid();
+                var machineId = Guid.Parse(getFromRegistery(RegistryHive.LocalMachine, @"SOFTWARE\Microsoft\SQMClient", "MachineId"));
                 CalculateDeviceId(machineId);
             }
             catch
@@ -32,11 +30,11 @@ namespace bridaRex.AntiRansomware.Agent.Devices.DeviceIdprovider
 
             productId = productId.Replace("-", "");
             // Example: a 20-digit id with its dashes removed is padded with twelve '0' digits to
-            // reach 32, then split 8-4-4-4-12 into GUID form; Guid.Parse throws on non-hex
-            // characters.
+            // reach 32, then split 8-4-4-4-12 into GUID form; an id with non-hex characters is
+            // hashed instead.
             productId = productId.PadRight(32, '0');
 
-            var id = Guid.Parse($"{productId.Substring(0, 8)}-{productId.Substring(8, 4)}-{productId.Substring(12, 4)}-{productId.Substring(16, 4)}-{productId.Substring(20, 12)}");
+            var id = ToGuid($"{productId.Substring(0, 8)}-{productId.Substring(8, 4)}-{productId.Substring(12, 4)}-{productId.Substring(16, 4)}-{productId.Substring(20, 12)}");
 
             CalculateDeviceId(id);
 

@@ -36,11 +36,11 @@ public class AgentDbContext : DbContext
     public virtual DbSet<ProtectionRule> ProtectionRules { get; set; }
 
     /// <summary>
-    /// The connection string is read from configuration for the default database preference. Every
-    /// command is logged through the shared Serilog factory.
+    /// Unless options were supplied, the connection string is read from configuration for the
+    /// default database preference. Every command is logged through the shared Serilog factory.
     /// </summary>
     protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
-        => optionsBuilder.UseSqlite(ConfigurationManager.GetConnectionString(DatabasePreference.Default))
+        => (optionsBuilder.IsConfigured ? optionsBuilder : optionsBuilder.UseSqlite(ConfigurationManager.GetConnectionString(DatabasePreference.Default)))
             .UseLoggerFactory(LogFactory);
     /// <summary>
     /// Each entity goes to its own table keyed by Id.

@@ -121,7 +121,7 @@ public class FileSystemMonitor : MonitorBase
                 return;
 
             // Add finding
-            OnEventDetected(new SuspectedFile() { FileFullName = e.FullPath, EventType = e.GetType().ToString(), EventDatetime = DateTime.UtcNow});
+            OnEventDetected(new SuspectedFile() { FileFullName = e.FullPath, EventType = e.ChangeType.ToString(), EventDatetime = DateTime.UtcNow});
         }
         catch (Exception)
         {

@@ -194,7 +194,7 @@ namespace bridaRex.AntiRansomware.Agent.Monitoring.Providers.ShieldedItem
                 {
                     // Only a non-empty server GUID is stored; a null or empty one leaves the
                     // existing FileGuid.
-                    if (response.FileGuid is not null && Guid.Parse(response.FileGuid) != Guid.Empty)
+                    if (!string.IsNullOrEmpty(response.FileGuid) && Guid.Parse(response.FileGuid) != Guid.Empty)
                     {
                         shieldedItem.FileGuid = response.FileGuid;
                         await DbManager.SaveChanges();

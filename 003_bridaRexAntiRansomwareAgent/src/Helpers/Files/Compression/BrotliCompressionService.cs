@@ -18,7 +18,7 @@ namespace bridaRex.AntiRansomware.Agent.Helpers.Files.Compression
             // Sizes are logged in units of 1024², so 5,242,880 bytes logs as 5 MB.
             _logger.Information($"Size before compression: {(contentBytes.Length / (1024f * 1024f))} MB");
 
-            _timer.Start();
+            _timer.Restart();
 
             using var outStream = new MemoryStream();
 
@@ -42,7 +42,7 @@ namespace bridaRex.AntiRansomware.Agent.Helpers.Files.Compression
 
         public async Task<byte[]> UnCompress(byte[] contentBytes)
         {
-            _timer.Start();
+            _timer.Restart();
 
             using var outputMemStream = new MemoryStream();
             using var memStreamTest = new MemoryStream(contentBytes);

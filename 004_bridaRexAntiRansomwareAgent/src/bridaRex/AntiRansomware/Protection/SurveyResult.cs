@@ -27,7 +27,7 @@ namespace bridaRex.Antiransomware.Protection
     /// </summary>
     public class GlobalSurveyResult
     {
-        public bool Passed => !PassedSurveyResults.Any(x => !x.Passed);
+        public bool Passed => !FailedSurveyResults.Any(x => !x.Passed);
         public List<SurveyResult> FailedSurveyResults { get; set; } = new();
 
         public List<SurveyResult> PassedSurveyResults { get; set; } = new();
