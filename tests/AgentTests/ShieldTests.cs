@@ -29,6 +29,12 @@ public class ShieldTests(AgentStack stack)
         var states = stack.Client.Progress.Where(p => p.FilePath == path).Select(p => p.SyncState).ToList();
         Assert.Contains(SyncStateType.Syncing, states);
         Assert.Contains(SyncStateType.Synced, states);
+
+        // Shielding it again keeps the database usable for the next item.
+        Assert.Equal(0, Shield("Shield", path));
+        var other = NewFile();
+        Assert.Equal(0, Shield("Shield", other));
+        Assert.NotNull(ShieldRow(other));
     }
 
     [Fact]
@@ -78,12 +84,15 @@ public class ShieldTests(AgentStack stack)
         try
         {
             var seen = stack.Client.Progress.Count;
+            var notified = stack.Client.Notifications.Count;
             Shield("Unshield", single);
             Shield("Unshield", folder);
             var states = stack.Client.Progress.Skip(seen).Where(p => p.FilePath == single || p.FilePath == inFolder).Select(p => p.SyncState).ToList();
             Assert.Contains(SyncStateType.SendFailed, states);
             Assert.DoesNotContain(SyncStateType.Deshielded, states);
             Assert.All(new[] { single, inFolder }, path => Assert.NotNull(ShieldRow(path)));
+            // The refused unshield's notice carries no message from the server.
+            Assert.Contains(stack.Client.Notifications.Skip(notified), n => n.AlertType == AlertType.Failed && n.Message == "");
         }
         finally
         {

@@ -45,7 +45,7 @@ public class AlertService:NotificationRpcRpc.NotificationRpcRpcBase
             {
                 notificationRequests.Select(item => new NotificationItem()
                 {
-                    Message = item.Message,
+                    Message = item.Message ?? string.Empty,
                     AlertType = (AlertType)item.AlertType
                 })
             };

@@ -38,9 +38,11 @@ namespace bridaRex.AntiRansomware.Agent.Detection
             // Cancelling the token stops both monitors through Stop.
             stoppingToken.Register(Stop);
 
-            // Blocks synchronously on the database read; Start does not return until every item
-            // has been loaded.
-            var allItems = DbManager.GetAllItems(ShieldedItemType.Directory, ShieldedItemType.File).GetAwaiter().GetResult();
+            // Blocks synchronously on the database read, under the lock that shield calls hold on
+            // the shared context; Start does not return until every item has been loaded.
+            List<ShieldItemEntity> allItems;
+            lock (DbManager.SyncRoot)
+                allItems = DbManager.GetAllItems(ShieldedItemType.Directory, ShieldedItemType.File).GetAwaiter().GetResult();
 
             //Group By required for Monitoring Files in one Directory, while directories are tracked individually
             var watcherGroups = allItems.Where(itemEntity => itemEntity.ExplicitlyTracked).GroupBy(item => item.ItemType == ShieldedItemType.File ? item.DirectoryPath : item.FullPath);

@@ -43,8 +43,9 @@ namespace bridaRex.AntiRansomware.Agent.Repositories
             }
             else
             {
-                // Copies the incoming values onto the already-tracked entity, so no second
-                // instance with the same key gets attached.
+                // Copies the incoming values onto the already-tracked entity, keeping its key, so no
+                // second instance with the same key gets attached.
+                item.Id = entity.Id;
                 _dbContext.Entry(entity).CurrentValues.SetValues(item);
             }
 
