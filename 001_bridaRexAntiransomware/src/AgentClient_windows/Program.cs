@@ -64,8 +64,9 @@ namespace bridaRex.Antiransomware.AgentClient_windows
                 ApiUrl = RegistrationService.GetApiUri()
             });
 
-            // Blocks until the main window closes; the gRPC server is never shut down here.
+            // Blocks until the tray menu's Exit ends the message loop; the gRPC server then stops.
             Application.Run(mainWindow);
+            server.ShutdownAsync().Wait();
         }
     }
 }
