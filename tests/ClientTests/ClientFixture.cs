@@ -31,11 +31,13 @@ namespace ClientTests
 
         /// <summary>
         /// Ends the client's message loop, so no UI thread is left when the test host shuts down.
+        /// Mono's loop now and then never returns from its end; the thread is a background one, so
+        /// the wait for it is bounded.
         /// </summary>
         public void Dispose()
         {
             Ui(Application.ExitThread);
-            uiThread.Join();
+            uiThread.Join(TimeSpan.FromSeconds(10));
         }
 
         public T Ui<T>(Func<T> func) => (T)MainWindow.Invoke(func);
