@@ -22,8 +22,9 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
         }
 
         /// <summary>
-        /// Writes RecommendedValue, a whole number as a DWORD and anything else as a string. Success 0 with Status 1 means it was applied; Success -1 with
-        /// Status 2 means it failed, and the exception is kept and reported.
+        /// Writes RecommendedValue, a whole number as a DWORD and anything else as a string. Success
+        /// 0 with Status 1 means it was applied; Success -1 with Status 2 means it failed, and the
+        /// exception is kept and reported.
         /// </summary>
         public override ExecutionResult Invoke(ProtectionRule rule)
         {
