@@ -78,10 +78,8 @@ public class ShieldTests(AgentStack stack)
         var single = NewFile();
         Assert.Equal(0, Shield("Shield", folder));
         Assert.Equal(0, Shield("Shield", single));
-        var token = File.ReadAllText(stack.TokenFile);
-        File.WriteAllText(stack.TokenFile, "forged");
         stack.Client.Confirm = true;
-        try
+        WithForgedToken(() =>
         {
             var seen = stack.Client.Progress.Count;
             var notified = stack.Client.Notifications.Count;
@@ -93,11 +91,7 @@ public class ShieldTests(AgentStack stack)
             Assert.All(new[] { single, inFolder }, path => Assert.NotNull(ShieldRow(path)));
             // The refused unshield's notice carries no message from the server.
             Assert.Contains(stack.Client.Notifications.Skip(notified), n => n.AlertType == AlertType.Failed && n.Message == "");
-        }
-        finally
-        {
-            File.WriteAllText(stack.TokenFile, token);
-        }
+        });
     }
 
     [Fact]
@@ -116,15 +110,24 @@ public class ShieldTests(AgentStack stack)
     [Fact]
     public void TokenNeverIssuedIsRefusedAndReported()
     {
-        var token = File.ReadAllText(stack.TokenFile);
-        File.WriteAllText(stack.TokenFile, "forged");
-        try
+        WithForgedToken(() =>
         {
             var path = NewFile();
             Assert.Equal(0, Shield("Shield", path));
             Assert.Equal("Error", State(path));
             Assert.Null(ShieldRow(path));
             Assert.Contains(stack.Client.Notifications, n => n.AlertType == AlertType.Failed);
+        });
+    }
+
+    /// <summary>Runs the steps with a token the backend never issued, then puts the real one back.</summary>
+    private void WithForgedToken(Action steps)
+    {
+        var token = File.ReadAllText(stack.TokenFile);
+        File.WriteAllText(stack.TokenFile, "forged");
+        try
+        {
+            steps();
         }
         finally
         {
