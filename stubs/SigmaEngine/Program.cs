@@ -1,6 +1,6 @@
 // STAND-IN for the Sigma rule engine process.
 //
-// The agent service (002_…/src/Detection/Verification/SigmaRuleVerificationService.cs) talks to a
+// The agent service (src/bridaRex.AntiRansomware.Agent/Detection/Verification/SigmaRuleVerificationService.cs) talks to a
 // separate Sigma engine over gRPC (service SigmaEngineCommunicationRpc in ShieldService.proto).
 // That engine is not part of this repository, so this small program plays its part on Linux:
 //
