@@ -90,7 +90,7 @@ public sealed class SigmaEngineService : SigmaEngineCommunicationRpc.SigmaEngine
         return Task.FromResult(new VerifyEventLogResponse { Status = VerifyEventLogResponse.Types.MatchStatus.Malicious, Message = message });
     }
 
-    // The JSON that 004_…/src/Detection/Sigma/EventSigmaRuleHit.cs reads.
+    // The JSON that src/bridaRex.AntiRansomware.Agent/Detection/Sigma/EventSigmaRuleHit.cs reads.
     private sealed class HitReport
     {
         public string Hash { get; init; }
