@@ -45,10 +45,10 @@ namespace bridaRex.AntiRansomware.Agent.Helpers.Files.Compression
             _timer.Restart();
 
             using var outputMemStream = new MemoryStream();
-            using var memStreamTest = new MemoryStream(contentBytes);
+            using var compressedStream = new MemoryStream(contentBytes);
 
             // Malformed Brotli input surfaces as an exception from CopyToAsync.
-            await using (var brotliInputStream = new BrotliStream(memStreamTest, CompressionMode.Decompress))
+            await using (var brotliInputStream = new BrotliStream(compressedStream, CompressionMode.Decompress))
             {
                 await brotliInputStream.CopyToAsync(outputMemStream);
             }
