@@ -35,8 +35,8 @@ namespace bridaRex.AntiRansomware.Agent.Infrastructure.Helpers
 
             foreach (var dir in directories)
             {
-                var allSubDirs = RecursiveGetFiles(dir);
-                mainFiles = mainFiles.Concat(allSubDirs).ToArray();
+                var subDirectoryFiles = RecursiveGetFiles(dir);
+                mainFiles = mainFiles.Concat(subDirectoryFiles).ToArray();
             }
 
             return mainFiles;
