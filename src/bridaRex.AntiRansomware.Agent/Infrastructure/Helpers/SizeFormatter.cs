@@ -49,11 +49,9 @@ namespace bridaRex.AntiRansomware.Agent.Infrastructure.Helpers
             // A unit counts as binary when its exact name, case-sensitive, also exists in
             // BinarySizeUnit.
             var isBinarySize = Enum.TryParse(binarySizeUnitType, unit.ToString(), false, out var _);
-            var power = isBinarySize
+            return isBinarySize
                 ? Math.Pow(1024, (short)unit - binaryOffset + 1)
                 : Math.Pow(1000, (short)unit);
-
-            return power;
         }
     }
 }
