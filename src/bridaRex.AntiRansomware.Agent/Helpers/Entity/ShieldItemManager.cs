@@ -17,11 +17,11 @@ namespace bridaRex.AntiRansomware.Agent.Helpers.Entity
             var isDir = FileHelper.IsDirectory(path);
             // A path that is not a directory is treated as a file, even when nothing exists at
             // that path.
-            FileSystemInfo d = isDir ? (FileSystemInfo)new DirectoryInfo(path) : new FileInfo(path);
-            return FromFileSystemInfo(d, parentItemEntity);
+            FileSystemInfo fileSystemInfo = isDir ? (FileSystemInfo)new DirectoryInfo(path) : new FileInfo(path);
+            return FromFileSystemInfo(fileSystemInfo, parentItemEntity);
         }
 
-        public static ShieldItemEntity FromFileSystemInfo(FileSystemInfo d,
+        public static ShieldItemEntity FromFileSystemInfo(FileSystemInfo fileSystemInfo,
             ShieldItemEntity parentItemEntity = null)
         {
 
@@ -29,11 +29,11 @@ namespace bridaRex.AntiRansomware.Agent.Helpers.Entity
             // tracked through that folder and takes its Id as DirectoryId.
             return new ShieldItemEntity
             {
-                FileName = d.Name,
-                FullPath = d.FullName,
-                ItemType = d.Attributes.HasFlag(FileAttributes.Directory) ? ShieldedItemType.Directory : ShieldedItemType.File,
+                FileName = fileSystemInfo.Name,
+                FullPath = fileSystemInfo.FullName,
+                ItemType = fileSystemInfo.Attributes.HasFlag(FileAttributes.Directory) ? ShieldedItemType.Directory : ShieldedItemType.File,
                 DirectoryId = parentItemEntity?.Id,
-                DirectoryPath = FileHelper.GetDirectoryPath(d.FullName),
+                DirectoryPath = FileHelper.GetDirectoryPath(fileSystemInfo.FullName),
                 ExplicitlyTracked = parentItemEntity == null,
                 EndPointId = RegistrationService.GetEndpointId().ToString(),
                 ItemVersion = 1,
