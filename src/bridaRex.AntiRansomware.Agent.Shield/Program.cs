@@ -41,8 +41,8 @@ internal class Program
             {
                 // Process names carry no extension, so the extension is stripped from the
                 // registered client name before matching running processes.
-                var process = Process.GetProcessesByName(Path.ChangeExtension(clientName, default));
-                if(process.Length == 0 )
+                var clientProcesses = Process.GetProcessesByName(Path.ChangeExtension(clientName, default));
+                if(clientProcesses.Length == 0 )
                 {
                     if (!string.IsNullOrWhiteSpace(clientPath))
                     {
@@ -90,13 +90,13 @@ internal class Program
 
     static bool? RunAgentService()
     {
-        var workerServicerName = $"{ProcessName.AgentService}{(RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? ".exe" : "")}";
+        var serviceFileName = $"{ProcessName.AgentService}{(RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? ".exe" : "")}";
         // Derives the service folder by replacing the tool's name with the service's name anywhere
         // in the base directory path.
-        var directoryInfo = AppDomain.CurrentDomain.BaseDirectory.Replace(ProcessName.Shield.ToString(), ProcessName.AgentService.ToString());
-        var processInfoStart = new ProcessStartInfo(Path.Combine(directoryInfo!, workerServicerName)) { WorkingDirectory = directoryInfo, UseShellExecute = true, CreateNoWindow = true };
+        var serviceDirectory = AppDomain.CurrentDomain.BaseDirectory.Replace(ProcessName.Shield.ToString(), ProcessName.AgentService.ToString());
+        var startInfo = new ProcessStartInfo(Path.Combine(serviceDirectory!, serviceFileName)) { WorkingDirectory = serviceDirectory, UseShellExecute = true, CreateNoWindow = true };
 
-        using var process = Process.Start(processInfoStart);
+        using var process = Process.Start(startInfo);
         process?.WaitForExit(TimeSpan.FromSeconds(2));
 
         // Yields true only when the started process is still running after the two-second wait;
