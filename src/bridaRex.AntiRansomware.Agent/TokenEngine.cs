@@ -19,8 +19,7 @@ namespace bridaRex.AntiRansomware.Agent
             request.Content = content;
             var response = client.Send(request);
             response.EnsureSuccessStatusCode();
-            var resString = response.Content.ReadAsStringAsync().ConfigureAwait(false).GetAwaiter().GetResult();
-            return resString;
+            return response.Content.ReadAsStringAsync().ConfigureAwait(false).GetAwaiter().GetResult();
 
         }
     }
