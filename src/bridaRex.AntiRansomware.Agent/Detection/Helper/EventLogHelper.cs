@@ -16,7 +16,7 @@ public static class EventLogHelper
     /// text fields become null, ProcessGuid becomes Guid.Empty and the time becomes the current UTC
     /// time.
     /// </summary>
-    public static void FillLogFields(Event logEvent, Agent.Detection.Suspicion.SuspectedLog suspectedLog)
+    public static void FillLogFields(Event logEvent, SuspectedLog suspectedLog)
     {
                suspectedLog.ProcessId = GetFieldValue(logEvent, "ProcessId", uint.Parse);
                suspectedLog.ProcessGuid = GetFieldValue(logEvent, "ProcessGuid", Guid.Parse, Guid.Empty);
