@@ -59,12 +59,12 @@ public class ShieldService
                 if (dbShieldedFile != null)
                     shieldedFile.FileGuid = dbShieldedFile.FileGuid;
 
-                var resutl = SyncService.SyncFileAsync(shieldedFile).GetAwaiter().GetResult();
-                if (resutl.Success)
+                var result = SyncService.SyncFileAsync(shieldedFile).GetAwaiter().GetResult();
+                if (result.Success)
                 {
-                    shieldedFile.Cid = resutl.Cid;
-                    if (resutl.FileGuid != null && Guid.Parse(resutl.FileGuid) != Guid.Empty)
-                        shieldedFile.FileGuid = resutl.FileGuid;
+                    shieldedFile.Cid = result.Cid;
+                    if (result.FileGuid != null && Guid.Parse(result.FileGuid) != Guid.Empty)
+                        shieldedFile.FileGuid = result.FileGuid;
 
                     DbManager.AddOrUpdateShieldAsync(shieldedFile).GetAwaiter().GetResult();
 
@@ -100,12 +100,12 @@ public class ShieldService
             if (dbShieldedFile != null)
                 shieldedFile.FileGuid = dbShieldedFile.FileGuid;
 
-            var resutl = SyncService.SyncFileAsync(shieldedFile).GetAwaiter().GetResult();
-            if (resutl.Success)
+            var result = SyncService.SyncFileAsync(shieldedFile).GetAwaiter().GetResult();
+            if (result.Success)
             {
-                shieldedFile.Cid = resutl.Cid;
-                if (resutl.FileGuid != null && Guid.Parse(resutl.FileGuid) != Guid.Empty)
-                    shieldedFile.FileGuid = resutl.FileGuid;
+                shieldedFile.Cid = result.Cid;
+                if (result.FileGuid != null && Guid.Parse(result.FileGuid) != Guid.Empty)
+                    shieldedFile.FileGuid = result.FileGuid;
 
                 DbManager.AddOrUpdateShieldAsync(shieldedFile).GetAwaiter().GetResult();
             }
@@ -157,8 +157,8 @@ public class ShieldService
                     return;
                 }
 
-                var resutl = SyncService.UnshieldFileAsync(dbShieldedFile).GetAwaiter().GetResult();
-                if (resutl.Success)
+                var result = SyncService.UnshieldFileAsync(dbShieldedFile).GetAwaiter().GetResult();
+                if (result.Success)
                 {
                     DbManager.DeleteByPath(dbShieldedFile.FullPath).GetAwaiter().GetResult();
                     NotificationService.SetProgress(progressRequest, Protos.SyncStateType.Deshielded);
@@ -197,8 +197,8 @@ public class ShieldService
                 continue;
             }
             
-            var resutl = SyncService.UnshieldFileAsync(dbShieldedFile).GetAwaiter().GetResult();
-            if (resutl.Success)
+            var result = SyncService.UnshieldFileAsync(dbShieldedFile).GetAwaiter().GetResult();
+            if (result.Success)
             {
                 DbManager.DeleteByPath(dbShieldedFile.FullPath).GetAwaiter().GetResult();
                 NotificationService.SetProgress(fileProgressRequest, Protos.SyncStateType.Deshielded);
