@@ -36,22 +36,20 @@ public class AlertService:NotificationRpcRpc.NotificationRpcRpcBase
                     bridaRex.Antiransomware.Infrastructure.Transport.ProcessName.AgentClient);
                 agentServiceClient = factory.CreateClient();
             }
-        
-            var protoItem = new NotificationItem();
 
-            // The requests are mapped one to one, and AlertType is cast by its numeric value. An
-            // empty list still sends a request that carries no items.
+            // The requests are mapped one to one. An empty list still sends a request that carries
+            // no items.
             var items = new Google.Protobuf.Collections.RepeatedField<NotificationItem>()
             {
                 notificationRequests.Select(item => new NotificationItem()
                 {
                     Message = item.Message ?? string.Empty,
-                    AlertType = (AlertType)item.AlertType
+                    AlertType = item.AlertType
                 })
             };
-            var replay1 = new SetNotificationRequest();
-            replay1.NotificationItems.AddRange(items);
-            agentServiceClient.SendNotification(replay1);
+            var request = new SetNotificationRequest();
+            request.NotificationItems.AddRange(items);
+            agentServiceClient.SendNotification(request);
         }
         catch (RpcException ex) when (ex.StatusCode == StatusCode.Unavailable)
         {
