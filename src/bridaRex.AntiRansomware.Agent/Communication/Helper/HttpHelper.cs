@@ -72,8 +72,7 @@ namespace bridaRex.AntiRansomware.Agent.Communication.Helper
                 // Blocks synchronously until the asynchronous read of the response finishes.
                 var responseData = GetResponseData(req).GetAwaiter().GetResult();
 
-                var result = JsonConvert.DeserializeObject<T>(responseData);
-                return result;
+                return JsonConvert.DeserializeObject<T>(responseData);
             }
             catch (Exception)
             {
