@@ -27,22 +27,22 @@ namespace bridaRex.AntiRansomware.Agent.Communication.Helper
                 case enProxySource.None:
                     return null;
                 case enProxySource.SystemProxySettings:
-                    var prx = WebRequest.GetSystemWebProxy();
+                    var systemProxy = WebRequest.GetSystemWebProxy();
                     // The system proxy can come back wrapped in an opaque type, so the inner
                     // WebProxy is pulled out when it can be.
-                    return GetUnderlayingProxy(prx);
+                    return GetUnderlayingProxy(systemProxy);
                 case enProxySource.ManualProxySettings:
-                    ICredentials _cred;
+                    ICredentials credentials;
                     switch (_configuration.AuthorizationType)
                     {
                         case enAuthorizationType.StandardAccessData:
-                            _cred = CredentialCache.DefaultCredentials;
+                            credentials = CredentialCache.DefaultCredentials;
                             break;
                         case enAuthorizationType.StandardNetworkAccessData:
-                            _cred = CredentialCache.DefaultNetworkCredentials;
+                            credentials = CredentialCache.DefaultNetworkCredentials;
                             break;
                         case enAuthorizationType.UserNamePassword:
-                            _cred = new NetworkCredential
+                            credentials = new NetworkCredential
                             {
                                 UserName = _configuration.ProxyCredentials.UserName,
                                 Password = _configuration.ProxyCredentials.Password,
@@ -52,12 +52,11 @@ namespace bridaRex.AntiRansomware.Agent.Communication.Helper
                         // With no credential type matched, the manual proxy is still created, just
                         // without credentials.
                         default:
-                            _cred = null;
+                            credentials = null;
                             break;
                     }
                     // BypassList must not be null, because ToArray is called on it directly.
-                    WebProxy prxy = new WebProxy(_configuration.Addresse, _configuration.BypassLocalhost, _configuration.BypassList.ToArray(), _cred);
-                    return prxy;
+                    return new WebProxy(_configuration.Addresse, _configuration.BypassLocalhost, _configuration.BypassList.ToArray(), credentials);
             }
             return null;
         }
@@ -114,15 +113,14 @@ namespace bridaRex.AntiRansomware.Agent.Communication.Helper
             // If either is missing, the original proxy is returned unchanged.
             if (proxy.GetType().Name.Equals("WebProxyWrapperOpaque"))
             {
-                var fieldInfo = proxy.GetType().GetMember("webProxy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                if (fieldInfo.Length > 0 && fieldInfo[0].MemberType == System.Reflection.MemberTypes.Field)
+                var members = proxy.GetType().GetMember("webProxy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                if (members.Length > 0 && members[0].MemberType == System.Reflection.MemberTypes.Field)
                 {
-                    System.Reflection.FieldInfo field = (System.Reflection.FieldInfo)fieldInfo[0];
+                    System.Reflection.FieldInfo field = (System.Reflection.FieldInfo)members[0];
                     var value = field.GetValue(proxy);
                     if (value != null && value is WebProxy)
                     {
-                        WebProxy webProxy = (WebProxy)value;
-                        return webProxy;
+                        return (WebProxy)value;
                     }
                 }
             }
