@@ -9,13 +9,13 @@ namespace bridaRex.AntiRansomware.Agent.Detection.Verification
     public class SigmaRuleVerificationService
     {
         private static readonly ILogger _logger = Log.ForContext<SigmaRuleVerificationService>();
-        private readonly SigmaEngineCommunicationRpc.SigmaEngineCommunicationRpcClient _sigmaAgentClient;
+        private readonly SigmaEngineCommunicationRpc.SigmaEngineCommunicationRpcClient _sigmaEngineClient;
 
         public SigmaRuleVerificationService(SigmaVerificationServiceConfiguration configuration)
         {
             // The constructor blocks until the engine has confirmed the rule directory; any
             // failure is rethrown, so no instance exists without compiled rules.
-            _sigmaAgentClient = new SigmaEngineCommunicationRpcClientFactory().CreateClient();
+            _sigmaEngineClient = new SigmaEngineCommunicationRpcClientFactory().CreateClient();
             ConfigureRuleFolderPath(configuration.RulePath).GetAwaiter().GetResult();
         }
 
@@ -36,8 +36,7 @@ namespace bridaRex.AntiRansomware.Agent.Detection.Verification
             {
                 // Both catch blocks log and rethrow, so callers still see the original exception
                 // after it has been logged.
-                var response = await _sigmaAgentClient.VerifyEventLogAsync(request);
-                return response;
+                return await _sigmaEngineClient.VerifyEventLogAsync(request);
             }
             catch (RpcException ex)
             {
@@ -63,7 +62,7 @@ namespace bridaRex.AntiRansomware.Agent.Detection.Verification
 
             try
             {
-                var response = await _sigmaAgentClient.SetRuleDirectoryAsync(request);
+                var response = await _sigmaEngineClient.SetRuleDirectoryAsync(request);
                 // A reply without Success is turned into an exception and rethrown by the general
                 // catch below, so the constructor fails.
                 if (!response.Success) throw new Exception("Rules are not configured and compiled properly.");

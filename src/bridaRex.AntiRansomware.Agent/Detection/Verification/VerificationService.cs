@@ -23,11 +23,11 @@ namespace bridaRex.AntiRansomware.Agent.Detection.Verification
             VerificationResult verificationResult = new VerificationResult(enVerificationStatus.NotVerified, item);
             foreach (var verifier in verifiers)
             {
-                VerificationResult _verificationResult = verifier.Verify(item);
-                _verificationResult.Suspect = item;
+                VerificationResult verifierResult = verifier.Verify(item);
+                verifierResult.Suspect = item;
                 // The first verifier returning a status above NotVerified wins and later verifiers
                 // are skipped.
-                if (_verificationResult.Status > enVerificationStatus.NotVerified) return _verificationResult;
+                if (verifierResult.Status > enVerificationStatus.NotVerified) return verifierResult;
             }
             // Reached when no verifier reports anything beyond NotVerified, including when the
             // list is empty.
