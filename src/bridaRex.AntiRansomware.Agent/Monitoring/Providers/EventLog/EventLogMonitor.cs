@@ -5,6 +5,7 @@ using bridaRex.AntiRansomware.Agent.Detection.Monitoring;
 using bridaRex.AntiRansomware.Agent.Detection.Sigma;
 using bridaRex.AntiRansomware.Agent.Detection.Suspicion;
 using bridaRex.AntiRansomware.Agent.Detection.Verification;
+using bridaRex.AntiRansomware.Agent.Enums;
 using bridaRex.AntiRansomware.Agent.Protos;
 using System.Diagnostics.Eventing.Reader;
 using System.Xml.Serialization;
@@ -16,7 +17,7 @@ using Serilog;
 
 /// <summary>
 /// Sends every Sysmon operational log record to the Sigma verifier and raises a suspect for
-/// malicious matches scoring at least 4.
+/// malicious matches scoring at least High.
 /// </summary>
 public class EventLogMonitor : MonitorBase
 {
@@ -61,10 +62,10 @@ public class EventLogMonitor : MonitorBase
             if (result.Status == VerifyEventLogResponse.Types.MatchStatus.Malicious)
             {
                 DateTime verifiedTime = DateTime.UtcNow;
-                EventSigmaRuleHit response = Newtonsoft.Json.JsonConvert.DeserializeObject<EventSigmaRuleHit>(result.Message);
-                // The score threshold is inclusive; a hit scoring 4 is reported, and one scoring 3
-                // is not.
-                if (response is not null && response.SigmaRuleHits.Any(srh => (int)srh.SigmaRuleScore >= 4))
+                EventSigmaRuleHit ruleHit = Newtonsoft.Json.JsonConvert.DeserializeObject<EventSigmaRuleHit>(result.Message);
+                // The score threshold is inclusive; a hit scoring High is reported, and one scoring
+                // Medium is not.
+                if (ruleHit is not null && ruleHit.SigmaRuleHits.Any(hit => hit.SigmaRuleScore >= SigmaRuleScore.High))
                 {
                     // Create the logEvent object with the desired content
                     Event logEvent;
@@ -72,7 +73,7 @@ public class EventLogMonitor : MonitorBase
                     {
                         logEvent = (Event)xmlSerializer.Deserialize(reader);
                     }
-                    SuspectedLog sl = new SuspectedLog
+                    SuspectedLog suspectedLog = new SuspectedLog
                     {
                         Doubt = AnomalyDetected,
                         EventType = e.GetType().Name,
@@ -84,8 +85,8 @@ public class EventLogMonitor : MonitorBase
 
                     // !IMPORTANT:
                     // Enrich log event with important details about the detection
-                    EventLogHelper.FillLogFields(logEvent, sl);
-                    OnEventDetected(sl);
+                    EventLogHelper.FillLogFields(logEvent, suspectedLog);
+                    OnEventDetected(suspectedLog);
                 }
             }
         }
