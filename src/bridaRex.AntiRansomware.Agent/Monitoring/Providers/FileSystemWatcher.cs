@@ -102,7 +102,7 @@ namespace bridaRex.AntiRansomware.Agent.Monitoring.Providers
                 var isDirectory = FileHelper.IsDirectory(e.FullPath);
 
                 // No buffered delete of this name means this is a genuine creation.
-                if (!_deletedItemBuffer.TryRemove(GetSignature(e), out List<ChangedFileVariant> target))
+                if (!_deletedItemBuffer.TryRemove(GetSignature(e), out List<ChangedFileVariant> bufferedDeletes))
                 {
                     if (isDirectory)
                         OnDirectoryCreated(e);
@@ -118,9 +118,9 @@ namespace bridaRex.AntiRansomware.Agent.Monitoring.Providers
                 // in place. A delete at a different path with the same name is the source of a
                 // move.
                 var movedOnFile =
-                    target.FirstOrDefault(x => x.FullPath == e.FullPath && x.Filename == fileName);
+                    bufferedDeletes.FirstOrDefault(x => x.FullPath == e.FullPath && x.Filename == fileName);
                 var deletedFile =
-                    target.FirstOrDefault(x => x.FullPath != e.FullPath && x.Filename == fileName);
+                    bufferedDeletes.FirstOrDefault(x => x.FullPath != e.FullPath && x.Filename == fileName);
 
                 // Disposing the timer stops the pending delete report for the move source.
                 deletedFile?.Timer.Dispose();
@@ -246,8 +246,8 @@ namespace bridaRex.AntiRansomware.Agent.Monitoring.Providers
         /// </summary>
         private void OnFileChanged(System.IO.FileSystemEventArgs e)
         {
-            var test = new System.IO.FileInfo(e.FullPath);
-            var lastWriteTimeUtc = test.LastWriteTimeUtc;
+            var fileInfo = new System.IO.FileInfo(e.FullPath);
+            var lastWriteTimeUtc = fileInfo.LastWriteTimeUtc;
 
             if (lastWriteTimeUtc != _savedLastWriteTime)
             {
@@ -357,9 +357,9 @@ namespace bridaRex.AntiRansomware.Agent.Monitoring.Providers
         /// </summary>
         private static string GetSignature(System.IO.FileSystemEventArgs e)
         {
-            var extension = new System.IO.FileInfo(e.FullPath);
+            var fileInfo = new System.IO.FileInfo(e.FullPath);
 
-            return extension.Name ?? "";
+            return fileInfo.Name ?? "";
         }
     }
 }
