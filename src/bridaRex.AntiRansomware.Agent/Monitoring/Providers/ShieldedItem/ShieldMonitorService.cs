@@ -39,9 +39,9 @@ public class ShieldMonitorService(ShieldMonitorServiceConfiguration configs) : M
         var key = item.ItemType == Enums.ShieldedItemType.File ? item.DirectoryPath : item.FullPath;
         if (!watchers.ContainsKey(key))
         {
-            var w = new ShieldedItemWatcher(item, GetInterval(enShieldPriority.Low), _started);
-            AttachEvents(w);
-            watchers.TryAdd(key, w);
+            var watcher = new ShieldedItemWatcher(item, GetInterval(enShieldPriority.Low), _started);
+            AttachEvents(watcher);
+            watchers.TryAdd(key, watcher);
         }
         else
         {
@@ -53,20 +53,20 @@ public class ShieldMonitorService(ShieldMonitorServiceConfiguration configs) : M
     {
         
         // Missing paths are dropped. With none left, no watcher is created or updated.
-        var existEntities = shieldItemEntities.Where(shieldItemEntity => Path.Exists(shieldItemEntity.FullPath)).ToList();
-        if (!existEntities.Any())
+        var existingEntities = shieldItemEntities.Where(shieldItemEntity => Path.Exists(shieldItemEntity.FullPath)).ToList();
+        if (!existingEntities.Any())
         {
             return;
         }
         if (!watchers.ContainsKey(directoryPath))
         {
-            var w = new ShieldedItemWatcher(existEntities, GetInterval(enShieldPriority.Low), _started);
-            AttachEvents(w);
-            watchers.TryAdd(directoryPath, w);
+            var watcher = new ShieldedItemWatcher(existingEntities, GetInterval(enShieldPriority.Low), _started);
+            AttachEvents(watcher);
+            watchers.TryAdd(directoryPath, watcher);
         }
         else
         {
-            foreach (var entity in existEntities)
+            foreach (var entity in existingEntities)
             {
                 watchers[directoryPath].AddFile(entity.FullPath);
             }
@@ -75,22 +75,22 @@ public class ShieldMonitorService(ShieldMonitorServiceConfiguration configs) : M
 
     }
 
-    private void AttachEvents(ShieldedItemWatcher w)
+    private void AttachEvents(ShieldedItemWatcher watcher)
     {
         // Lambdas read the outer event when raised, so handlers subscribed later still receive
         // events.
-        w.FileCreated += (s, e) => { FileCreated?.Invoke(s, e); };
-        w.FileChanged += (s, e) => { FileChanged?.Invoke(s, e); };
-        w.FileDeleted += (s, e) => { FileDeleted?.Invoke(s, e); };
-        w.FileRenamed += (s, e) => { FileRenamed?.Invoke(s, e); };
-        w.FileMoved += (s, e) => { FileMoved?.Invoke(s, e); };
+        watcher.FileCreated += (s, e) => { FileCreated?.Invoke(s, e); };
+        watcher.FileChanged += (s, e) => { FileChanged?.Invoke(s, e); };
+        watcher.FileDeleted += (s, e) => { FileDeleted?.Invoke(s, e); };
+        watcher.FileRenamed += (s, e) => { FileRenamed?.Invoke(s, e); };
+        watcher.FileMoved += (s, e) => { FileMoved?.Invoke(s, e); };
 
 
 
-        w.DirectoryCreated += (s, e) => { DirectoryCreated?.Invoke(s, e); };
-        w.DirectoryRenamed += (s, e) => { DirectoryRenamed?.Invoke(s, e); };
-        w.DirectoryMoved += (s, e) => { DirectoryMoved?.Invoke(s, e); };
-        w.DirectoryDeleted += (s, e) => { DirectoryDeleted?.Invoke(s, e); };
+        watcher.DirectoryCreated += (s, e) => { DirectoryCreated?.Invoke(s, e); };
+        watcher.DirectoryRenamed += (s, e) => { DirectoryRenamed?.Invoke(s, e); };
+        watcher.DirectoryMoved += (s, e) => { DirectoryMoved?.Invoke(s, e); };
+        watcher.DirectoryDeleted += (s, e) => { DirectoryDeleted?.Invoke(s, e); };
     }
 
     private TimeSpan GetInterval(enShieldPriority priority)

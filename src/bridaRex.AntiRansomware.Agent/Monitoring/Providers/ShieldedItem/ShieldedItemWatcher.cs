@@ -32,9 +32,9 @@ namespace bridaRex.AntiRansomware.Agent.Monitoring.Providers.ShieldedItem
         public ShieldedItemWatcher(IReadOnlyCollection<ShieldItemEntity> shieldItemEntities, TimeSpan? interval = null, bool started = true)
         {
             string baseDirectoryPath = shieldItemEntities.First().FullPath;
-            var subDirectoryPath = shieldItemEntities.Select(item => item.FullPath).ToList();
+            var itemPaths = shieldItemEntities.Select(item => item.FullPath).ToList();
 
-            InitializeWatcher(baseDirectoryPath, subDirectoryPath, interval, started);
+            InitializeWatcher(baseDirectoryPath, itemPaths, interval, started);
             AttachEvents();
         }
 
