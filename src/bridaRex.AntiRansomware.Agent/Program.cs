@@ -64,13 +64,11 @@ internal class Program
             DbManager.Init();
             DbManager.MigrateDatabase();
 
-            var server2 = new Server
+            server = new Server
             {
                 Services = { ShieldCommunicationRpc.BindService(new ShieldCommunicationService()) },
-                Ports = { new ServerPort("localhost", 58378, ServerCredentials.Insecure) }
+                Ports = { new ServerPort("localhost", ProcessPort.Of(ProcessName.AgentService), ServerCredentials.Insecure) }
             };
-            
-            server = server2;
 
             server.Start();
 
