@@ -23,7 +23,7 @@ namespace bridaRex.AntiRansomware.Agent.Services
 				stoppingToken.Register(Stop);
 				// This waits until cancellation. The resulting OperationCanceledException is the
 				// normal shutdown path, even though it is logged as an error.
-				await Task.Delay(-1, stoppingToken);
+				await Task.Delay(Timeout.Infinite, stoppingToken);
 			}
 			catch (OperationCanceledException ex)
 			{
