@@ -7,13 +7,13 @@ public class MovedEventArgs : RenamedEventArgs
 {
     public string OldFullPath { get; }
 
-    public MovedEventArgs(WatcherChangeTypes changeType, string directory, string name, string oldDirectory, string oldName) :
+    public MovedEventArgs(WatcherChangeTypes changeType, string directory, string name, string oldFullPath, string oldName) :
         base(
             changeType,
             directory,
             name,
             oldName)
     {
-        OldFullPath = oldDirectory;
+        OldFullPath = oldFullPath;
     }
 }
