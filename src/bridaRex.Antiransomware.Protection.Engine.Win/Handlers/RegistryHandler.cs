@@ -28,23 +28,23 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
         /// </summary>
         public override ExecutionResult Invoke(ProtectionRule rule)
         {
-            var ret = new ExecutionResult { Status = 0 };
+            var result = new ExecutionResult { Status = 0 };
             try
             {
                 Registry.SetValue(EnsureKeyName(rule.RegistryPath), rule.RegistryItem, int.TryParse(rule.RecommendedValue, out var number) ? number : (object)rule.RecommendedValue);
-                ret.Success =0;
-                ret.Status = 1;
+                result.Success =0;
+                result.Status = 1;
 
             }
             catch (Exception ex)
             {
-                ret.Status = 2;
-                ret.Success = -1;
-                ret.Exception = ex;
+                result.Status = 2;
+                result.Success = -1;
+                result.Exception = ex;
                 InvokeCallBack(rule, $"Failed Executing Rule {rule.Name}", 0, ex);
             }
 
-            return ret;
+            return result;
         }
 
         /// <summary>
@@ -52,81 +52,81 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
         /// </summary>
         public override ExecutionResult SetDefault(ProtectionRule rule)
         {
-            var ret = new ExecutionResult { Status = 0 };
+            var result = new ExecutionResult { Status = 0 };
             try
             {
                 Registry.SetValue(EnsureKeyName(rule.RegistryPath), rule.RegistryItem, int.TryParse(rule.DefaultValue, out var number) ? number : (object)rule.DefaultValue);
-                ret.Success = 0;
+                result.Success = 0;
 
-                ret.Status = 1;
+                result.Status = 1;
 
             }
             catch (Exception ex)
             {
-                ret.Status = 2;
-                ret.Success = -1;  
-                ret.Exception = ex;
+                result.Status = 2;
+                result.Success = -1;  
+                result.Exception = ex;
                 InvokeCallBack(rule, $"Failed Executing Rule {rule.Name}", 0, ex);
             }
 
-            return ret;
+            return result;
         }
 
         public override SurveyResult Survey(ProtectionRule rule)
         {
-            var ret = new SurveyResult { Status = 0 };
+            var result = new SurveyResult { Status = 0 };
             InvokeCallBack(rule, $"Starting Survay",0);
             try
             {
                 // A missing key or value gives null, so Value stays null. Equal then passes only
                 // if RecommendedValue is also null, and Contains fails.
-                var chk = Registry.GetValue(EnsureKeyName(rule.RegistryPath), rule.RegistryItem, null);
-                ret.Value = chk?.ToString();
-                ret.Status = 1;
+                var registryValue = Registry.GetValue(EnsureKeyName(rule.RegistryPath), rule.RegistryItem, null);
+                result.Value = registryValue?.ToString();
+                result.Status = 1;
 
-                ret.Passed = false;
+                result.Passed = false;
 
                 switch (rule.Operator)
                 {
                     case enProtectionRuleOperator.Equals :
-                        ret.Passed = ret.Value == rule?.RecommendedValue;
+                        result.Passed = result.Value == rule?.RecommendedValue;
                         break;
                     case enProtectionRuleOperator.GreaterOrEqual:
                         // Both sides must parse as double. Otherwise Passed stays false. The
                         // comparison is against RecommendedValue and includes equality.
-                        if(double.TryParse(ret.Value, out var v1))
+                        if(double.TryParse(result.Value, out var currentForMinimum))
                         {
-                            if (double.TryParse(rule.RecommendedValue, out var v2))
-                                ret.Passed = v1 >= v2;
+                            if (double.TryParse(rule.RecommendedValue, out var minimum))
+                                result.Passed = currentForMinimum >= minimum;
                         }
                         break;
              
                     case enProtectionRuleOperator.SmallerOrEqual:
-                        if (double.TryParse(ret.Value, out var v11))
+                        if (double.TryParse(result.Value, out var currentForMaximum))
                         {
-                            if (double.TryParse(rule.RecommendedValue, out var v21))
-                                ret.Passed = v11 <= v21;
+                            if (double.TryParse(rule.RecommendedValue, out var maximum))
+                                result.Passed = currentForMaximum <= maximum;
                         }
                         break;
     
                     case enProtectionRuleOperator.Contains:
                         // A null RecommendedValue becomes "", which any non-null value contains.
-                        ret.Passed = ret.Value?.Contains(rule?.RecommendedValue ?? "") ?? false;
+                        result.Passed = result.Value?.Contains(rule?.RecommendedValue ?? "") ?? false;
                         break;
                 }
 
-                ret.Rule = rule;
+                result.Rule = rule;
                 
                
             }
             catch (Exception ex)
             {
-                ret.Status = 2;
-                ret.Exception = ex;
+                result.Status = 2;
+                result.Exception = ex;
                 InvokeCallBack(rule, $"Failed Survay Rule {rule.Name}", 0, ex);
             }
 
-            return ret;
+            return result;
         }
 
 
