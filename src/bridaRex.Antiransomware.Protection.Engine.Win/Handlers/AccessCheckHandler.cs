@@ -87,25 +87,25 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
         /// </summary>
         public override ExecutionResult Invoke(ProtectionRule rule)
         {
-            var ret = new ExecutionResult { Status = 0 };
+            var result = new ExecutionResult { Status = 0 };
             try
             {
                 foreach (var accountName in rule.RecommendedValue.Split(','))
                 {
                     AddUserRightToAccount(accountName.Trim(), rule.MethodArgument);
                 }
-                ret.Success = 0;
-                ret.Status = 1;
+                result.Success = 0;
+                result.Status = 1;
             }
             catch (Exception ex)
             {
-                ret.Status = 2;
-                ret.Success = -1;
-                ret.Exception = ex;
+                result.Status = 2;
+                result.Success = -1;
+                result.Exception = ex;
                 InvokeCallBack(rule, $"Failed Executing Rule {rule.Name}", 0, ex);
             }
 
-            return ret;
+            return result;
         }
 
         public override ExecutionResult SetDefault(ProtectionRule rule)
@@ -119,34 +119,34 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
         /// </summary>
         public override SurveyResult Survey(ProtectionRule rule)
         {
-            var ret = new SurveyResult { Status = 0 };
+            var result = new SurveyResult { Status = 0 };
             InvokeCallBack(rule, $"Starting Survay",0);
             try
             {
-                var rees = ListAccountsWithUserRight(rule.MethodArgument);
-                ret.Value = string.Join(",", rees);
-                ret.Status = 1;
-                ret.Rule = rule;
+                var accounts = ListAccountsWithUserRight(rule.MethodArgument);
+                result.Value = string.Join(",", accounts);
+                result.Status = 1;
+                result.Rule = rule;
 
                 switch (rule.Operator)
                 {
                     case enProtectionRuleOperator.Equals:
-                        ret.Passed = ret.Value == rule.RecommendedValue;
+                        result.Passed = result.Value == rule.RecommendedValue;
                         break;
                     case enProtectionRuleOperator.Contains:
-                        ret.Passed = ret.Value.Contains(rule.RecommendedValue ?? "");
+                        result.Passed = result.Value.Contains(rule.RecommendedValue ?? "");
                         break;
                 }
-                return ret;
+                return result;
             }
             catch (Exception ex)
             {
-                ret.Status = 2;
-                ret.Exception = ex;
-                ret.Passed = false;
-                ret.Rule = rule;
+                result.Status = 2;
+                result.Exception = ex;
+                result.Passed = false;
+                result.Rule = rule;
                 InvokeCallBack(rule, $"Failed Survay Rule {rule.Name}", 0, ex);
-                return ret;
+                return result;
             }
            
         
