@@ -119,7 +119,7 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
         /// </summary>
         public override SurveyResult Survey(ProtectionRule rule)
         {
-            var result = new SurveyResult { Status = 0 };
+            var result = new SurveyResult { Status = (int)enProtectionRuleSurvayStatus.Empty };
             InvokeCallBack(rule, $"Starting Survay",0);
             try
             {

@@ -74,7 +74,7 @@ namespace bridaRex.Antiransomware.Protection.Engine.Win.Handlers
 
         public override SurveyResult Survey(ProtectionRule rule)
         {
-            var result = new SurveyResult { Status = 0 };
+            var result = new SurveyResult { Status = (int)enProtectionRuleSurvayStatus.Empty };
             InvokeCallBack(rule, $"Starting Survay",0);
             try
             {
