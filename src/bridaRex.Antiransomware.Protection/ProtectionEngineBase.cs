@@ -42,7 +42,7 @@ public abstract class ProtectionEngineBase : IProtectionEngine
         {
             if (Handlers.ContainsKey(rule.Method))
             {
-                var res = Handlers[rule.Method].Invoke(rule);
+                Handlers[rule.Method].Invoke(rule);
             }
         }
 
@@ -102,9 +102,9 @@ public abstract class ProtectionEngineBase : IProtectionEngine
         stopTokenSource.Cancel();
     }
 
-    public GlobalSurveyResult PerformSystemWideSurvey(CancellationToken _token)
+    public GlobalSurveyResult PerformSystemWideSurvey(CancellationToken cancellationToken)
     {
-        this.token = _token;
+        this.token = cancellationToken;
 
         // Clears IsBusy as soon as cancellation is requested, before the loop notices and exits.
         this.token.Register(() =>
