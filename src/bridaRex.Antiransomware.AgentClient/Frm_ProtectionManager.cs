@@ -51,7 +51,7 @@ namespace bridaRex.Antiransomware.AgentClient
                     // A blank status is pushed so the panel refreshes before the first rule result
                     // arrives.
                     UpdateStatus(new ProtectionCallBackData());
-                    var x = protectionEngine.PerformSystemWideSurvey(cancellationToken);
+                    protectionEngine.PerformSystemWideSurvey(cancellationToken);
 
                 });
 
@@ -59,7 +59,7 @@ namespace bridaRex.Antiransomware.AgentClient
         }
 
 
-        void UpdateStatus(ProtectionCallBackData x)
+        void UpdateStatus(ProtectionCallBackData callBackData)
         {
             try
             {
@@ -70,42 +70,42 @@ namespace bridaRex.Antiransomware.AgentClient
                 // running the body a second time.
                 if (InvokeRequired) //To Know wether it's in different thread or not
                 {
-                    Invoke(new Action<ProtectionCallBackData>(UpdateStatus), new Object[] { (x) });
+                    Invoke(new Action<ProtectionCallBackData>(UpdateStatus), new Object[] { (callBackData) });
                     return;
                 }
 
                 // The same button starts and stops the survey. Its caption follows IsBusy on every
                 // status update.
                 btn_StartSurvey.Text = protectionEngine.IsBusy ? "Stop Survey" : "Start Survey";
-                lblMainStatus.Text = (x?.MainMessage);
-                lbl_SubMessage.Text = (x?.SubMessage);
-                lblCount.Text = $"/{x?.Count}";
-                lblindex.Text = x?.Index.ToString();
-                progressBar1.Maximum = x.Count;
+                lblMainStatus.Text = (callBackData?.MainMessage);
+                lbl_SubMessage.Text = (callBackData?.SubMessage);
+                lblCount.Text = $"/{callBackData?.Count}";
+                lblindex.Text = callBackData?.Index.ToString();
+                progressBar1.Maximum = callBackData.Count;
                 // ProgressBar throws if Value exceeds Maximum, so Index is clamped to Count. For
                 // example, Count 40 and Index 41 gives Value 40. Maximum is set on the line above
                 // so the clamp target is already valid.
-                progressBar1.Value = x.Index >= x.Count ? x.Count : x.Index;
+                progressBar1.Value = callBackData.Index >= callBackData.Count ? callBackData.Count : callBackData.Index;
 
-                if (x.SurvayResult != null)
+                if (callBackData.SurvayResult != null)
                 {
                     vulernabiltyCount++;
                     // Results with status Empty get no grid row.
-                    if (x.SurvayResult.Status != (int)enProtectionRuleSurvayStatus.Empty)
+                    if (callBackData.SurvayResult.Status != (int)enProtectionRuleSurvayStatus.Empty)
                     {
-                        var RowIndex = dataGridView1.Rows.Add(x.Rule?.Severity,
-                                                            x.Rule?.Category,
-                                                            x.Rule?.Name,
-                                                            x.SurvayResult.Value,
-                                                            x.Rule?.RecommendedValue,
-                                                            x.SurvayResult?.Status);
+                        var RowIndex = dataGridView1.Rows.Add(callBackData.Rule?.Severity,
+                                                            callBackData.Rule?.Category,
+                                                            callBackData.Rule?.Name,
+                                                            callBackData.SurvayResult.Value,
+                                                            callBackData.Rule?.RecommendedValue,
+                                                            callBackData.SurvayResult?.Status);
 
 
                         // Failed rules are shaded darker red for higher severity. A null or
                         // unlisted severity keeps the grid's default colour.
-                        if (!x.SurvayResult.Passed)
+                        if (!callBackData.SurvayResult.Passed)
                         {
-                            switch (x.SurvayResult.Rule?.Severity)
+                            switch (callBackData.SurvayResult.Rule?.Severity)
                             {
                                 case enProtectionRuleSeverity.Low:
                                     dataGridView1.Rows[RowIndex].DefaultCellStyle.BackColor = Color.FromArgb(255, 230, 230); // Pale Red
@@ -293,7 +293,7 @@ namespace bridaRex.Antiransomware.AgentClient
                     var protectionRules = DbManager.ProtectionRules.GetAll().Result;
                     protectionEngine.InjectRules(protectionRules);
                     UpdateStatus(new ProtectionCallBackData());
-                    var x = protectionEngine.PerformHardening(cancellationToken);
+                    protectionEngine.PerformHardening(cancellationToken);
 
                 });
             }
