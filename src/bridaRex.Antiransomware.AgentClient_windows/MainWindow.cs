@@ -663,7 +663,6 @@ namespace bridaRex.Antiransomware.AgentClient_windows
                 return;
             }
 
-            string path = "";
             switch (progress.SyncState)
             {
                 case SyncStateType.SyncHashCheck:
@@ -672,9 +671,6 @@ namespace bridaRex.Antiransomware.AgentClient_windows
                 case SyncStateType.SyncRestoring:
                     this.progressWindow.SetValue(progress);
                     this.progressWindow.Start();
-                    
-                    path = progress.FilePath;
- 
                     break;
                 case SyncStateType.SyncGettingFileSchema:
                 case SyncStateType.SyncCompleted:
