@@ -7,6 +7,7 @@ using bridaRex.Antiransomware.AgentClient.RpcServices;
 using bridaRex.Antiransomware.AgentClient_windows_;
 using Grpc.Core;
 using bridaRex.Antiransomware.Infrastructure.Communication;
+using bridaRex.Antiransomware.Infrastructure.Transport;
 using Microsoft.EntityFrameworkCore;
 
 namespace bridaRex.Antiransomware.AgentClient_windows
@@ -37,13 +38,13 @@ namespace bridaRex.Antiransomware.AgentClient_windows
             AppDomain.CurrentDomain.UnhandledException += LogManager.OnUnhandledException;
 
              // The server starts before the window exists and listens without credentials, bound
-             // only to localhost on port 58379.
+             // only to localhost on the client's port.
              Server server = new Server();
             server.Services.Add(IntercommunicationRpc.BindService(new InterComunicationService()));
             server.Services.Add(NotificationRpcRpc.BindService(new NotificationRpcService()));
             server.Services.Add(ShieldCommunicationRpc.BindService(new UnshieldConfirmationRpcService()));
 
-            server.Ports.Add(new ServerPort("localhost", 58379, ServerCredentials.Insecure));
+            server.Ports.Add(new ServerPort("localhost", ProcessPort.Of(ProcessName.AgentClient), ServerCredentials.Insecure));
             server.Start();
 
             mainWindow = new MainWindow();
